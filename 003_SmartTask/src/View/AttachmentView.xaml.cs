@@ -1,0 +1,34 @@
+using System;
+using ImageCircle.Forms.Plugin.Abstractions;
+using SmartTask.View.Cells;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Acr.UserDialogs;
+using SmartTask.Models;
+using PCLStorage;
+using SmartTask.Services;
+using SmartTask.Convert;
+
+namespace SmartTask.View
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class AttachmentView : ContentView
+	{
+        private System.Windows.Input.ICommand _deleteCommand;
+
+        public AttachmentView(System.Windows.Input.ICommand deleteCommand)
+		{
+			InitializeComponent();
+            _deleteCommand = deleteCommand;
+		}
+
+        /// <summary>
+        /// Bound by name from the XAML Tapped attribute; renaming needs both changed.
+        /// </summary>
+        private void onAttachmentDeleteTapped(object sender, EventArgs e)
+        {
+            // The command receives this view itself; a null command ignores taps.
+            _deleteCommand?.Execute(this);
+        }
+	}
+}
