@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace Common.Core.Controls
+{
+    public class CustomButton : Button
+    {
+    }
+}
