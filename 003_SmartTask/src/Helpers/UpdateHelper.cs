@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Common.Core.Converters;
-using Common.Core.Extensions;
 using Common.Core.Helpers;
 using Common.Core.Interfaces;
 using Common.Core.Tools;

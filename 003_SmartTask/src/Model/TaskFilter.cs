@@ -9,6 +9,11 @@ namespace SmartTask.Model
     {
         All = 0,
         My,
-        Issued
+        Issued,
+        // The task list calls "my" and "issued" MyOnly and FromMe, the folder list Doers and Observers.
+        MyOnly = My,
+        FromMe = Issued,
+        Doers = My,
+        Observers = Issued
     }
 }

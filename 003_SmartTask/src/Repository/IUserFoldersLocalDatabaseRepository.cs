@@ -1,5 +1,4 @@
 using Common.Core.Interfaces;
-using Common.Core.Services;
 using Newtonsoft.Json;
 using PCLStorage;
 using SmartTask.Model;

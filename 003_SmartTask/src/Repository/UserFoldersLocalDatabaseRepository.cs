@@ -55,6 +55,13 @@ namespace SmartTask.Repository
 		/// <param name="folders">Folders.</param>
 		public void SaveFolders(string userId, TaskFilter filter, IEnumerable<Folder> folders)
 		{
+			// Serialize the folders into a JSON string and save into the database.
+			SaveRecord(new UserFolders
+			{
+				UserId = userId,
+				Filter = filter,
+				SerializedFolders = JsonConvert.SerializeObject(folders)
+			});
 		}
 
 		/// <summary>

@@ -19,8 +19,8 @@ namespace SmartTask.Repository
 		/// <param name="filter">Filter.</param>
 		public IEnumerable<TaskItem> RetrieveTasks(string userId, string folderId, TaskFilter filter)
 		{
-			// Every stored row is loaded and scanned in memory; only the first row matching both
-			// user and folder is used.
+			// Every stored row is loaded and scanned in memory; only the first row matching user,
+			// folder and filter is used.
 			var data = Retrieve();
 
 			List<TaskItem> tasks = null;
@@ -31,9 +31,9 @@ namespace SmartTask.Repository
 				foreach (UserTasks userTask in data)
 				{
 						// userId and folderId must be non-null, or Equals throws. Matching ignores
-						// case, so "ABC" and "abc" find the same row. The filter argument plays no
-						// part in the match.
-						if (userId.Equals(userTask.UserId, StringComparison.OrdinalIgnoreCase) && folderId.Equals(userTask.FolderId, StringComparison.OrdinalIgnoreCase) && userTask.SerializedTasks != null)
+						// case, so "ABC" and "abc" find the same row. The filter is matched by
+						// plain equality.
+						if (userId.Equals(userTask.UserId, StringComparison.OrdinalIgnoreCase) && folderId.Equals(userTask.FolderId, StringComparison.OrdinalIgnoreCase) && filter == userTask.Filter && userTask.SerializedTasks != null)
 						{
 							// A row with null SerializedTasks is skipped and scanning goes on; a
 							// matching row with a JSON array of two items gives a list of two
@@ -62,6 +62,7 @@ namespace SmartTask.Repository
 			{
 				UserId = userId,
 				FolderId = folderId,
+				Filter = filter,
 				SerializedTasks = JsonConvert.SerializeObject(tasks)
 			});
 		}
@@ -80,6 +81,7 @@ namespace SmartTask.Repository
 			{
 				UserId = userId,
 				FolderId = folderId,
+				Filter = filter,
 				SerializedTasks = JsonConvert.SerializeObject(tasks)
 			});
 		}

@@ -11,6 +11,7 @@ using Common.Core.Model;
 using Plugin.FilePicker;
 using Plugin.FilePicker.Abstractions;
 using Common.Core.Helpers;
+using Common.Core.ViewModel;
 
 namespace SmartTask.View
 {
@@ -381,5 +382,13 @@ namespace SmartTask.View
             await saveChanges();
             LogHelper.WriteToLog("CreateTask", "Created", "");
         }
+    }
+
+    /// <summary>
+    /// XAML cannot name a generic base type, so this non-generic subclass stands between the page
+    /// and BaseContentPage&lt;AddTaskPageViewModel&gt;.
+    /// </summary>
+    public class AddTaskPageXaml : BaseContentPage<AddTaskPageViewModel>
+    {
     }
 }

@@ -1,11 +1,10 @@
-using Common.Core.Constants;
 using Plugin.Permissions;
 using SmartTask.Tools;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using LocalDatabase = SmartTask.Helpers.LocalDatabase;
-using ResourceManager = Common.Core.ResourceManager;
 using Common.Core.Helpers;
+using Common.Core.ViewModel;
 using SmartTask.ViewModel;
 
 namespace SmartTask.View

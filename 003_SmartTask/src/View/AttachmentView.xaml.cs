@@ -1,13 +1,8 @@
 using System;
-using ImageCircle.Forms.Plugin.Abstractions;
-using SmartTask.View.Cells;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;
-using SmartTask.Models;
 using PCLStorage;
-using SmartTask.Services;
-using SmartTask.Convert;
 
 namespace SmartTask.View
 {

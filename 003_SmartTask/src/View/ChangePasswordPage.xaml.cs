@@ -102,7 +102,7 @@ namespace SmartTask.View
                 }
                 
                 // Shown only after the navigation call for either case.
-                Acr.UserDialogs.UserDialogs.Instance.Toast(Resources.PasswordChanged);
+                Acr.UserDialogs.UserDialogs.Instance.Toast(Properties.Resources.PasswordChanged);
             }
 
         }

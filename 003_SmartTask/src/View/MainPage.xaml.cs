@@ -7,7 +7,6 @@ using Common.Core;
 
 using View = Xamarin.Forms.View;
 using SQLitePCL;
-using SmartTask.Helpers.Extensions;
 using SmartTask.Helpers;
 using Acr.UserDialogs;
 using SmartTask.Properties;
@@ -181,13 +180,13 @@ namespace SmartTask.View
         /// Returning true consumes the press. At the root of the detail stack the press is
         /// swallowed, so back never leaves the app from there.
         /// </summary>
-        protected bool OnBackButtonPressed()
+        protected override bool OnBackButtonPressed()
         {
             if (Device.RuntimePlatform != Device.Android)
             {
                 return false;
             }
-            var detail = (Navigation.ModalStack.LastOrDefault() as MainPage)?.Detail;
+            var detail = Detail;
             if (detail == null)
             {
                 return false;

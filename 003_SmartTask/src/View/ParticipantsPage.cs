@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using SmartTask.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ImageCircle.Forms.Plugin.Abstractions;
-using SmartTask.View.Controls;
-using SmartTask.Converter;
 
 namespace SmartTask.View
 {

@@ -259,7 +259,7 @@ namespace SmartTask.View
 
 		async void OnDeleteTask(object sender, EventArgs e)
 		{
-			var menu = (MenuItem)sender;
+			var menu = (Xamarin.Forms.MenuItem)sender;
 			if(await ViewModel.DeleteTask((int)menu.CommandParameter).ExecuteWithLoading(SmartTask.Properties.Resources.TaskDeleting))
 				await RefreshTasks(true);
 			else
@@ -268,7 +268,7 @@ namespace SmartTask.View
 
 		async void OnCancelTask(object sender, EventArgs e)
 		{
-			var menu = (MenuItem)sender;
+			var menu = (Xamarin.Forms.MenuItem)sender;
 			LogHelper.WriteToLog("CancelTask", "Request");
 			// CommandParameter is bound to the task Id in both cell templates, so the cast to int
 			// holds for either list.

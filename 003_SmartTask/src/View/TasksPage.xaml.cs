@@ -8,6 +8,7 @@ using Common.Core.Interfaces;
 using SmartTask.Helpers;
 using SmartTask.Tools;
 using Xamarin.Forms;
+using Settings = SmartTask.Helpers.Settings;
 
 namespace SmartTask.View
 {

@@ -37,7 +37,7 @@ namespace SmartTask.View
 		{
 			InitializeComponent();
 			NavigationPage.SetHasNavigationBar(this, false);
-			TitleLabel.Text = _isNew ? Resources.AddressAdding : Resources.AddressEditing;
+			TitleLabel.Text = _isNew ? Properties.Resources.AddressAdding : Properties.Resources.AddressEditing;
 
 			// The current address cannot have its URL changed or rescanned; only its title is
 			// editable.
@@ -47,7 +47,7 @@ namespace SmartTask.View
 
 			var button = new ToolbarItem
 			{
-				Text = Resources.Back,
+				Text = Properties.Resources.Back,
 				Order = ToolbarItemOrder.Primary,
 				Icon = "accept_white.png"
 			};
@@ -70,7 +70,7 @@ namespace SmartTask.View
 				return;
 
 			ViewModel.FullWebServiceUrl = url;
-			UserDialogs.Instance.Toast(Resources.SuccessfullyConnected);
+			UserDialogs.Instance.Toast(Properties.Resources.SuccessfullyConnected);
 
 			await Navigation.PopAsync();
 
@@ -91,8 +91,8 @@ namespace SmartTask.View
 			 {
 				 var scanPage = new ZXingScannerPage
 				 {
-					 DefaultOverlayTopText = Resources.BringCameraToBarcode,
-					 DefaultOverlayBottomText = Resources.ScanWillBePerformedAutomatically
+					 DefaultOverlayTopText = Properties.Resources.BringCameraToBarcode,
+					 DefaultOverlayBottomText = Properties.Resources.ScanWillBePerformedAutomatically
 				 };
 
 				 scanPage.OnScanResult += (result) =>
@@ -134,7 +134,7 @@ namespace SmartTask.View
 
 			if (string.IsNullOrWhiteSpace(TitleEntry.Text) || string.IsNullOrWhiteSpace(UrlEntry.Text)) {
 				// Answering No leaves without saving; Yes stays to finish the fields.
-				if (!await UserDialogs.Instance.ConfirmAsync(Resources.NotAllFieldsAreFilled, null, Resources.Yes, Resources.No)) {
+				if (!await UserDialogs.Instance.ConfirmAsync(Properties.Resources.NotAllFieldsAreFilled, null, Properties.Resources.Yes, Properties.Resources.No)) {
 					await Navigation.PopAsync();
 				}
 				return;

@@ -11,6 +11,7 @@ using Xamarin.Forms.Xaml;
 using SmartTask.Tools;
 using SmartTask.ViewModel;
 using SmartTask.ViewModel.Customizations;
+using AuthenticationViewModel = SmartTask.ViewModel.Customizations.AuthenticationViewModel;
 
 namespace SmartTask.View
 {

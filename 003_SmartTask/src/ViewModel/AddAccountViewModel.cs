@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using Common.Core.Services;
 using Common.Core.ViewModel;
 using Xamarin.Forms;
 using Common.Core.WebService;

@@ -8,6 +8,7 @@ using SmartTask.Helpers;
 using System.Threading.Tasks;
 using Common.Core.Helpers;
 using SmartTask.Properties;
+using Settings = SmartTask.Helpers.Settings;
 
 namespace SmartTask.ViewModel
 {

@@ -1,0 +1,18 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace SmartTask.View.Cell
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class HistoryViewCell : ViewCell
+    {
+        public HistoryViewCell()
+        {
+            InitializeComponent();
+
+            this.View.GestureRecognizers.Clear();
+            // An empty tap recognizer catches taps so the row isn't highlighted.
+            this.View.GestureRecognizers.Add(new TapGestureRecognizer());
+        }
+    }
+}
