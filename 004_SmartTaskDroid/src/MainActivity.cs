@@ -11,14 +11,8 @@ using Common.Core;
 using Android.Content;
 using System;
 using Common.CoreDroid;
-using Plugin.LocalNotifications;
-using Android.Gms.Common.Apis;
 using System.Collections.Generic;
-using Java.Util;
-using SmartTask.ViewModels;
-using SmartTask.Views;
 using Xamarin.Forms.Internals;
-using ModernHttpClient;
 
 
 
