@@ -5,6 +5,7 @@
 // storage); the tests of a process share it, so a test sets the settings it relies on.
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using AndroidHost;
 using Common.Core.Helpers;
@@ -69,6 +70,29 @@ namespace App.Tests
         public string Screen() => Host.Screen();
 
         public string Execute(string command) => Host.Execute(command);
+
+        /// <summary>Taps the first numbered screen item whose text contains <paramref name="text"/>.</summary>
+        public string Tap(string text) => Execute("tap " + Number(text));
+
+        /// <summary>Types into the first numbered screen item whose text contains <paramref name="label"/>.</summary>
+        public string Type(string label, string text) => Execute($"type {Number(label)} {text}");
+
+        int Number(string text)
+        {
+            var line = Screen().Split('\n').Select(l => l.Trim()).FirstOrDefault(l => char.IsDigit(l.FirstOrDefault()) && l.Contains(text));
+            Assert.True(line != null, $"No \"{text}\" on the screen:\n{Screen()}");
+            return int.Parse(line.Substring(0, line.IndexOf('.')));
+        }
+
+        /// <summary>Starts the app against the local server and signs in on the login page as a user does.</summary>
+        public void SignIn(string login, string password)
+        {
+            Settings.Url = ServiceUrl;
+            LaunchSignedOut();
+            Type("[Entry \"Login\"]", login);
+            Type("[Entry \"Password\"]", password);
+            Tap("[Button: Sign in]");
+        }
 
         public void Dispose()
         {
