@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using Android.App;
@@ -21,6 +22,7 @@ namespace AndroidHost
     {
         static readonly List<Dialog> _dialogs = new List<Dialog>();
         static readonly List<Page> _appeared = new List<Page>();
+        static readonly ConditionalWeakTable<NavigationPage, object> _popWatched = new ConditionalWeakTable<NavigationPage, object>();
         static readonly object _dialogSubscriber = new object();
         static bool _dialogsSubscribed;
 
@@ -145,7 +147,11 @@ namespace AndroidHost
             }
         }
 
-        /// <summary>After the queued work: pages that left the screen disappear, new ones appear.</summary>
+        /// <summary>
+        /// After the queued work, and as soon as a navigation page pops (Android's fragment
+        /// transaction shows the page underneath before the pop's task completes): pages that left
+        /// the screen disappear, new ones appear.
+        /// </summary>
         static void reconcilePages()
         {
             var shown = new List<Page>();
@@ -158,6 +164,12 @@ namespace AndroidHost
             {
                 page.IsPlatformEnabled = true;
                 page.SendAppearing();
+                if (page is NavigationPage navigationPage && !_popWatched.TryGetValue(navigationPage, out _))
+                {
+                    _popWatched.Add(navigationPage, null);
+                    navigationPage.Popped += (sender, args) => reconcilePages();
+                    navigationPage.PoppedToRoot += (sender, args) => reconcilePages();
+                }
             }
         }
 
