@@ -90,6 +90,10 @@ namespace Common.Core.WebService
             if (string.IsNullOrEmpty(reply?.Session) || string.IsNullOrEmpty(login))
                 return false;
 
+            // Another user or service: the app looks the user id up anew by the login.
+            if (login != Settings.UserLogin || serverUrl != Settings.Url)
+                Settings.UserId = null;
+
             Settings.Url = serverUrl;
             Settings.UserLogin = login;
             Settings.UserName = reply.UserName;
