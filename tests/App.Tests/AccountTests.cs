@@ -60,6 +60,13 @@ namespace App.Tests
             _app.Type("[Entry \"Web service address\"]", "127.0.0.1:" + port);
             _app.Tap("previous_black.png");
 
+            // A second typed address, not checked yet either, is kept too.
+            _app.Tap("plus_black.png");
+            _app.Type("[Entry \"Title\"]", "Other");
+            _app.Type("[Entry \"Web service address\"]", "127.0.0.1:9");
+            _app.Tap("previous_black.png");
+            Assert.Contains("Other | 127.0.0.1:9", _app.Screen());
+
             _app.Tap("plus_black.png");
             _app.Tap("[Button: Scan QR code]");
             Host.PendingDialog.Type("http://127.0.0.1:9/ws/webservice.asmx");
@@ -78,6 +85,7 @@ namespace App.Tests
             Assert.Contains(Settings.Urls, u => u.Title == "Branch");
 
             AddressAction("Branch", delete: true);
+            AddressAction("Other", delete: true);
             Assert.DoesNotContain("127.0.0.1:9/", _app.Screen());
             Assert.Equal(new[] { "Local" }, Settings.Urls.Select(u => u.Title));
 

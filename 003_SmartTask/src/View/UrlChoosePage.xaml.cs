@@ -64,9 +64,9 @@ namespace SmartTask.View
 				if (evArgs == null || evArgs.UrlViewModel == null)
 					return;
 
-				// Duplicates are matched on FullWebServiceUrl and dropped silently, with no change
-				// message sent.
-				var isUnique = ViewModel.WebServiceURLs.All(url => url.FullWebServiceUrl != evArgs.UrlViewModel.FullWebServiceUrl);
+				// Duplicates are matched on FullWebServiceUrl (the typed address while it is not checked
+				// yet) and dropped silently, with no change message sent.
+				var isUnique = ViewModel.WebServiceURLs.All(url => (url.FullWebServiceUrl ?? url.WebServiceUrl) != (evArgs.UrlViewModel.FullWebServiceUrl ?? evArgs.UrlViewModel.WebServiceUrl));
 
 				if (isUnique)
 				{
