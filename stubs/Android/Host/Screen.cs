@@ -298,8 +298,11 @@ namespace AndroidHost
                 case Label label:
                     var labelText = label.FormattedText?.ToString() ?? label.Text;
                     if (!string.IsNullOrWhiteSpace(labelText))
+                    {
                         add(items, text, labelText, tapOf(label));
-                    return;
+                        return;
+                    }
+                    break;
                 case Button button:
                     var buttonText = string.IsNullOrEmpty(button.Text) ? describe(button.ImageSource) : button.Text;
                     add(items, text, $"[Button: {buttonText}]" + (button.IsEnabled ? "" : " (disabled)"),
@@ -327,7 +330,7 @@ namespace AndroidHost
             var before = items.Count;
             foreach (var child in children(element).ToList())
                 walk(child, items, text, indent);
-            // A tappable view that shows no text of its own (an icon, an image) is listed by what it shows.
+            // A tappable view that shows no text of its own (an icon, an image, an empty label) is listed by what it shows.
             if (items.Count == before && element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
                 add(items, text, "[" + describeView(view) + "]", tapOf(view));
         }
