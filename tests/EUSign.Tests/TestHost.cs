@@ -27,6 +27,8 @@ namespace EUSign.Tests
             Device.PlatformServices = new PlatformServices();
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
             DependencyService.Register<ISignatureRepository, SignatureRepository>();
+            // Loads Common.CoreDroid, whose [assembly: Dependency] registers the Android key store.
+            GC.KeepAlive(typeof(Common.CoreDroid.Helpers.EUStorage).Assembly);
             new Application { MainPage = new ContentPage() };
             return true;
         });
