@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Common.Core;
 using Common.Core.Model;
 using SmartTask.Model;
 using SmartTask.Repository;
@@ -14,17 +15,28 @@ namespace SmartTask.Helpers
     public class LocalDatabase
     {
         private static LocalDatabase _instance;
+        private static string _storage;
 
         private readonly ContactController _contactController;
         private readonly UserFoldersController _userFoldersController;
         private readonly UserTasksController _userTasksController;
 
         /// <summary>
-        /// Created on first use, so the platform's database service is asked for only then.
+        /// Created on first use, so the platform's database service is asked for only then, and
+        /// anew when the signed-in account's database file (ApplicationBase.DatabaseStorage) changes.
         /// </summary>
         public static LocalDatabase Instance
         {
-            get { return _instance ?? (_instance = new LocalDatabase()); }
+            get
+            {
+                var storage = ApplicationBase.Current?.DatabaseStorage;
+                if (_instance == null || storage != _storage)
+                {
+                    _instance = new LocalDatabase();
+                    _storage = storage;
+                }
+                return _instance;
+            }
         }
 
         private LocalDatabase()
