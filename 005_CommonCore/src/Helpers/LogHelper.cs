@@ -58,7 +58,8 @@ namespace Common.Core.Helpers
             {
                 // Only the part that was sent is removed; lines written meanwhile stay.
                 var current = File.ReadAllText(logFilePath);
-                File.WriteAllText(logFilePath, current.Substring(text.Length));
+                if (current.StartsWith(text))
+                    File.WriteAllText(logFilePath, current.Substring(text.Length));
             }
         }
     }
