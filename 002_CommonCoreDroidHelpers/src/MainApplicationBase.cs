@@ -6,6 +6,7 @@ using Android.App;
 using Android.Content;
 using Android.Runtime;
 using Common.Core;
+using Common.Core.Helpers;
 using Common.Core.Interfaces;
 using PushStandIn;
 
@@ -49,7 +50,10 @@ namespace Common.CoreDroid
             base.OnCreate();
 
             if (!string.IsNullOrEmpty(NotificationSenderId))
+            {
                 PushService.Register(NotificationSenderId, onDataMessage);
+                Settings.SignalAboutNotifications = true;
+            }
         }
 
         /// <summary>
@@ -61,7 +65,6 @@ namespace Common.CoreDroid
             {
                 Title = notificationPayload.Title,
                 Message = notificationPayload.Message,
-                Payload = notificationPayload,
                 Visible = true
             };
         }

@@ -1,11 +1,10 @@
 using System;
-using Common.Core.Interfaces;
 
 namespace Common.CoreDroid
 {
     /// <summary>
     /// How a push notification is shown: MainApplicationBase.GetNotificationParameters fills
-    /// Title, Message and Payload from the payload and Visible = true; the app sets the rest.
+    /// Title and Message from the payload and Visible = true; the app sets the rest.
     /// </summary>
     public class NotificationParameters
     {
@@ -27,7 +26,5 @@ namespace Common.CoreDroid
         /// Whether the notification is shown; when it is not, the payload goes to the app at once.
         /// </summary>
         public bool Visible { get; set; }
-
-        public NotificationPayload Payload { get; set; }
     }
 }

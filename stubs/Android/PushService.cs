@@ -21,12 +21,6 @@ namespace PushStandIn
             return "device-token-" + senderId;
         }
 
-        public static void Unregister(string senderId)
-        {
-            lock (_receivers)
-                _receivers.Remove(senderId);
-        }
-
         /// <summary>
         /// Delivers a data message to the receiver of the sender (any registered one when senderId is
         /// null) and returns once the receiver has handled it; false when none is registered.
