@@ -3,8 +3,8 @@ using System.Threading.Tasks;
 namespace Common.Core.Interfaces
 {
     /// <summary>
-    /// Installs a new version of the application; each platform registers its implementation
-    /// with DependencyService.
+    ///     Установка новой версии приложения; каждая платформа регистрирует свою реализацию
+    ///     в DependencyService
     /// </summary>
     public interface IUpdateProvider
     {

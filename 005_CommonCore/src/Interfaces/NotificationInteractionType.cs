@@ -1,8 +1,8 @@
 namespace Common.Core.Interfaces
 {
     /// <summary>
-    /// How the application reacts to a tapped notification: DEFAULT opens what it points to at
-    /// once, ACTION asks the user first.
+    ///     Реакция приложения на открытое уведомление: DEFAULT сразу открывает то, на что оно
+    ///     указывает, ACTION сначала спрашивает пользователя
     /// </summary>
     public enum NotificationInteractionType
     {

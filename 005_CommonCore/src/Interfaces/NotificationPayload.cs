@@ -1,7 +1,7 @@
 namespace Common.Core.Interfaces
 {
     /// <summary>
-    /// The data of one push notification.
+    ///     Данные одного push-уведомления
     /// </summary>
     public class NotificationPayload
     {
@@ -12,7 +12,7 @@ namespace Common.Core.Interfaces
         public NotificationInteractionType NotificationInteractionType { get; set; }
 
         /// <summary>
-        /// The notification's own keys and values (a Dictionary&lt;string, object&gt;).
+        ///     Собственные ключи и значения уведомления (Dictionary&lt;string, object&gt;)
         /// </summary>
         public object Payload { get; set; }
     }
