@@ -44,6 +44,24 @@ namespace App.Tests
             Assert.Empty(Host.Notifications);
             Assert.Equal("2", ((Dictionary<string, object>)Assert.Single(received).Payload)["TASKID"]);
 
+            // Only another package in the foreground, this one's process in the background: a
+            // notification is shown and the payload waits for it.
+            Host.RunningProcesses = () => new List<ActivityManager.RunningAppProcessInfo>
+            {
+                new ActivityManager.RunningAppProcessInfo { ProcessName = "com.other.app", Importance = Importance.Foreground },
+                new ActivityManager.RunningAppProcessInfo { ProcessName = Host.Application.PackageName, Importance = Importance.Cached },
+            };
+            try
+            {
+                Host.Push(new Dictionary<string, string> { ["TASKID"] = "3", ["title"] = "Reminder" });
+            }
+            finally
+            {
+                Host.RunningProcesses = null;
+            }
+            Assert.Equal("Reminder", Assert.Single(Host.Notifications).ContentTitle);
+            Assert.Single(received);
+
             // No process list (the app counts as in the background): a notification titled with the
             // app name is shown, and opening it hands the payload over.
             Host.RunningProcesses = () => null;
@@ -55,11 +73,12 @@ namespace App.Tests
             {
                 Host.RunningProcesses = null;
             }
-            var notification = Assert.Single(Host.Notifications);
+            Assert.Equal(2, Host.Notifications.Count);
+            var notification = Host.Notifications[1];
             Assert.Equal("SmartTask", notification.ContentTitle);
             Assert.Single(received);
 
-            Host.OpenNotification(0);
+            Host.OpenNotification(1);
             Assert.Equal(2, received.Count);
             Assert.Equal("1", ((Dictionary<string, object>)received[1].Payload)["TASKID"]);
             Assert.Equal("New task", received[1].Message);
