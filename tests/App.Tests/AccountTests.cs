@@ -21,13 +21,6 @@ namespace App.Tests
             _app = app;
         }
 
-        /// <summary>Signs in on the login page; the user id of an earlier test's user is forgotten, as signing out does.</summary>
-        void SignIn(string login, string password)
-        {
-            Settings.UserId = null;
-            _app.SignIn(login, password);
-        }
-
         /// <summary>Opens the side menu's common panel (services and footer).</summary>
         void OpenCommonMenu()
         {
@@ -108,7 +101,7 @@ namespace App.Tests
                     new WebServiceURLViewModel { Title = "Main", WebServiceUrl = _app.ServiceUrl, FullWebServiceUrl = _app.ServiceUrl },
                     new WebServiceURLViewModel { Title = "Second", WebServiceUrl = secondUrl, FullWebServiceUrl = secondUrl },
                 };
-                SignIn("mark", "mark123");
+                _app.SignIn("mark", "mark123");
 
                 // The second service has no login yet: the account-adding login page opens.
                 OpenCommonMenu();
@@ -145,7 +138,7 @@ namespace App.Tests
         [Fact]
         public void ChangePasswordRefusesWrongOldOneAndTakesRightOne()
         {
-            SignIn("nina", "nina123");
+            _app.SignIn("nina", "nina123");
             OpenCommonMenu();
             _app.Tap("Change password");
             _app.Type("[Entry \"Old password\"]", "wrong");
@@ -159,14 +152,14 @@ namespace App.Tests
             Assert.IsType<PersonTasksPage>(_app.FrontPage);
             Assert.Contains(SmartTask.Properties.Resources.PasswordChanged, toasts);
 
-            SignIn("nina", "nina456");
+            _app.SignIn("nina", "nina456");
             Assert.IsType<PersonTasksPage>(_app.FrontPage);
         }
 
         [Fact]
         public void ExitSignsOutToLoginPage()
         {
-            SignIn("mark", "mark123");
+            _app.SignIn("mark", "mark123");
             var loggedOut = 0;
             Host.Run(() => MessagingCenter.Subscribe<ApplicationBase>(this, "UserLogout", sender => loggedOut++));
             OpenCommonMenu();
@@ -185,7 +178,7 @@ namespace App.Tests
         [Fact]
         public void UpdateCheckEndsOnUnableToConnect()
         {
-            SignIn("mark", "mark123");
+            _app.SignIn("mark", "mark123");
             OpenCommonMenu();
 
             var clock = Stopwatch.StartNew();

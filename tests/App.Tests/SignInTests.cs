@@ -45,23 +45,16 @@ namespace App.Tests
             return string.Join("\n", output.ToString().Split('\n').Where(l => l.StartsWith("[Toast]")));
         }
 
-        /// <summary>Signs in on the login page; the user id of an earlier test's user is forgotten, as signing out does.</summary>
-        void SignIn(string login, string password)
-        {
-            Settings.UserId = null;
-            _app.SignIn(login, password);
-        }
-
         [Fact]
         public void TeamHeadSeesTeamAndPlainUserSeesOwnTasks()
         {
-            SignIn("head", "head123");
+            _app.SignIn("head", "head123");
 
             Assert.IsType<TasksPage>(_app.FrontPage);
             Assert.Contains("Mark Reed | 1", _app.Screen());
             Assert.Contains("Nina Park | 1", _app.Screen());
 
-            SignIn("tom", "tom123");
+            _app.SignIn("tom", "tom123");
 
             Assert.IsType<PersonTasksPage>(_app.FrontPage);
             Assert.Equal("Tom Wells", _app.FrontPage.Title);
@@ -72,7 +65,7 @@ namespace App.Tests
         [Fact]
         public void WrongPasswordStaysOnLoginPageAndSaysSo()
         {
-            var toasts = Toasts(() => SignIn("mark", "wrong"));
+            var toasts = Toasts(() => _app.SignIn("mark", "wrong"));
 
             Assert.IsType<LoginPage>(_app.FrontPage);
             Assert.Contains("Wrong login or password", toasts);
@@ -82,7 +75,7 @@ namespace App.Tests
         [Fact]
         public void RememberedSignInOpensMainPageOnNextStart()
         {
-            SignIn("mark", "mark123");
+            _app.SignIn("mark", "mark123");
 
             _app.Launch();
 
