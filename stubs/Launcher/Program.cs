@@ -1,6 +1,6 @@
 // The start of SmartTask here: launches SmartTask.Droid through the Android stand-in host (as a
 // device launches the app: its [Application], then its MainLauncher activity), prints the screen
-// and reads one command a line from standard input (tap N, type N text, back, ok, cancel,
+// and reads one command a line from standard input (tap N, type N text, back, home, ok, cancel,
 // open URI, push KEY=VALUE..., quit; see stubs/Android/Host/Host.cs). A screen that changes by
 // itself (a delayed load, a timer) is printed again.
 using System;

@@ -31,12 +31,7 @@ namespace App.Tests
         /// <summary>Long-presses the address row with the title and chooses Delete or Edit.</summary>
         void AddressAction(string title, bool delete)
         {
-            Host.Run(() =>
-            {
-                var list = _app.FrontPage.FindByName<ListView>("UrlsListView");
-                var cell = ((ITemplatedItemsView<Cell>)list).TemplatedItems.First(c => ((WebServiceURLViewModel)c.BindingContext).Title == title);
-                ((IMenuItemController)cell.ContextActions.First(m => m.IsDestructive == delete)).Activate();
-            });
+            _app.TapInRow(title + " | ", delete ? "[Menu: Delete]" : "[Menu: Edit]");
         }
 
         [Fact]

@@ -77,6 +77,15 @@ namespace App.Tests
         /// <summary>Types into the first numbered screen item whose text contains <paramref name="label"/>.</summary>
         public string Type(string label, string text) => Execute($"type {Number(label)} {text}");
 
+        /// <summary>Taps the first item after the list row showing <paramref name="row"/> that shows <paramref name="item"/> (one of that row's views or menu items).</summary>
+        public string TapInRow(string row, string item)
+        {
+            var lines = Screen().Split('\n').Select(l => l.Trim()).Where(l => char.IsDigit(l.FirstOrDefault())).ToList();
+            var line = lines.Skip(lines.FindIndex(l => l.Contains(row)) + 1).FirstOrDefault(l => l.Contains(item));
+            Assert.True(lines.Any(l => l.Contains(row)) && line != null, $"No \"{item}\" in the row \"{row}\":\n{Screen()}");
+            return Execute("tap " + line.Substring(0, line.IndexOf('.')));
+        }
+
         int Number(string text)
         {
             var line = Screen().Split('\n').Select(l => l.Trim()).FirstOrDefault(l => char.IsDigit(l.FirstOrDefault()) && l.Contains(text));

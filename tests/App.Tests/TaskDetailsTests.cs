@@ -41,13 +41,13 @@ namespace App.Tests
             var list = _app.Tap("Return to work");
             Assert.IsType<PersonTasksPage>(_app.FrontPage);
             Assert.Equal("", Status(_app, 3));
-            Assert.Contains("Order office supplies | From: Helen Carter | Expired", list);
+            Assert.Contains("Order office supplies | [next_black.png] | From: Helen Carter | Expired", list);
 
             Assert.Contains("Task returned to work", _app.Tap("Order office supplies"));
             list = _app.Tap("Mark as done");
             Assert.IsType<PersonTasksPage>(_app.FrontPage);
             Assert.Equal("+", Status(_app, 3));
-            Assert.Contains("Order office supplies | From: Helen Carter | Done", list);
+            Assert.Contains("Order office supplies | [next_black.png] | From: Helen Carter | Done", list);
         }
 
         [Fact]
@@ -70,6 +70,15 @@ namespace App.Tests
             Host.WaitIdle();
             Assert.IsType<TaskDetailsPage>(_app.FrontPage);
             Assert.Contains(Task3, _app.Screen());
+
+            // In the background (the Home key) a push shows a notification; tapping it opens the task.
+            _app.Execute("back");
+            Assert.Contains("== Home screen ==", _app.Execute("home"));
+            Host.Push(new Dictionary<string, string> { ["TASKID"] = "1", ["message"] = "Task changed" });
+            Assert.Contains("[Notification] SmartTask: Task changed", _app.Screen());
+            _app.Tap("[Notification]");
+            Assert.IsType<TaskDetailsPage>(_app.FrontPage);
+            Assert.Contains(Task1, _app.Screen());
         }
     }
 }

@@ -8,7 +8,6 @@ using System.Text.Json;
 using System.Threading;
 using AndroidHost;
 using SmartTask.View;
-using SmartTask.ViewModel;
 using Xunit;
 
 namespace App.Tests
@@ -30,9 +29,8 @@ namespace App.Tests
             _app.Tap("Prepare quarterly report");
             var text = "Sales figures added " + Guid.NewGuid().ToString("N").Substring(0, 6);
 
-            var page = Assert.IsType<TaskDetailsPage>(_app.FrontPage);
-            var addRow = page.ViewModel.DiscussionGroup.OfType<AddCommentViewModel>().Single();
-            Host.Run(() => addRow.AddCommentCommand.Execute(text));
+            _app.Type("[ExpandableEditor \"Enter a message", text);
+            _app.TapInRow("[ExpandableEditor \"Enter a message", "[play_arrow.png]");
 
             Assert.Contains("Mark Reed | " + text, _app.Screen());
             Assert.True(Eventually(() => Task(1).GetProperty("COMMENTS").EnumerateArray()
@@ -60,9 +58,7 @@ namespace App.Tests
             Assert.StartsWith("%PDF", File.ReadAllText(viewer.ViewModel.Uri));
             _app.Tap("previous_black");
 
-            var details = Assert.IsType<TaskDetailsPage>(_app.FrontPage);
-            var added = details.ViewModel.AttachmentsGroup.OfType<AttachmentViewModel>().Single(a => a.FileName == Path.GetFileName(file));
-            Host.Run(() => added.RemoveAttachmentCommand.Execute(added.Ndor));
+            _app.TapInRow(Path.GetFileName(file) + " | Mark Reed", "[cancel_filled.png]");
 
             Assert.DoesNotContain(Path.GetFileName(file) + " | Mark Reed", _app.Screen());
             Assert.DoesNotContain(Attachments(1), a => a.GetProperty("FILENAME").GetString() == Path.GetFileName(file));

@@ -7,7 +7,6 @@ using System.Text.Json;
 using System.Text.RegularExpressions;
 using AndroidHost;
 using SmartTask.View;
-using Xamarin.Forms;
 using Xunit;
 
 namespace App.Tests
@@ -51,8 +50,6 @@ namespace App.Tests
         internal static void SetStatus(AppHost app, string login, int id, string status) =>
             Assert.Equal("true", Server(app, login, "DESKTOP.TASK.COMPLETE", new { ID = id, Status = status, Text = "" }));
 
-        static ListView TasksList(Page page) => page.FindByName<ListView>("tasksListView");
-
         [Fact]
         public void SideMenuShowsUserAndFolderCountsAndFolderReloadsList()
         {
@@ -85,8 +82,7 @@ namespace App.Tests
             // Nina finishes her task elsewhere; pulling the task list reloads the counts.
             SetStatus(_app, "nina", 2, "+");
             _app.Tap("task_gray.png");
-            Host.Run(() => ((IListViewController)TasksList(_app.FrontPage)).SendRefreshing());
-            Host.WaitIdle();
+            _app.Tap("[Pull to refresh]");
             team = _app.Tap("siluet.png");
             Assert.DoesNotContain("Nina Park | 1", team);
             Assert.Contains("Mark Reed | 1", team);
@@ -121,11 +117,7 @@ namespace App.Tests
             _app.Tap("menu.png");
             Assert.Contains("Fix the printer in room 12", _app.Tap("In progress"));
 
-            var cell = ((ITemplatedItemsView<Cell>)TasksList(_app.FrontPage)).TemplatedItems.Single();
-            var cancel = Assert.Single(cell.ContextActions);
-            Assert.Equal("Cancel", cancel.Text);
-            Host.Run(() => ((IMenuItemController)cancel).Activate());
-            Host.WaitIdle();
+            _app.TapInRow("Fix the printer in room 12", "[Menu: Cancel]");
 
             Assert.Equal("-", Status(_app, 6));
             Assert.DoesNotContain("Fix the printer in room 12", _app.Screen());

@@ -3,9 +3,12 @@
 // class (ctor (IntPtr, JniHandleOwnership)) and calls OnCreate, then the MainLauncher [Activity] and
 // its OnCreate(bundle), OnStart, OnResume. There is one main thread (a looper with its own
 // SynchronizationContext). The screen is plain text: the page on top with its numbered labels,
-// entries, buttons and list rows, the open dialog, and the notifications (numbered too: tap opens
-// one). When the last activity finishes (back at the root), the home screen shows the app's icon,
-// which tap starts again.
+// entries, buttons and list rows (then each row's text fields, tappable views and [Menu: ...] long-press
+// items, and a list's [Pull to refresh]), the open dialog, and the notifications (numbered too: tap
+// opens one). When the last activity finishes (back at the root), or on the Home key, the home screen
+// shows the app's icon and the notifications: tap the icon to start the app again, or to bring back the
+// activity left in the background (restarted and resumed, with its pages as they were); while there, the
+// app's process is not in the foreground.
 //
 // In-process API (tests and the launcher; every call is made from a thread other than the main one):
 //   Host.Launch(Assembly appAssembly)          start the app; returns when the main thread is idle
@@ -22,7 +25,7 @@
 //   string Host.Screen()                        the screen text
 //   Page Host.FrontPage                         the page Screen shows (the root followed through containers)
 //   string Host.Execute(string command)         run one command (as typed on stdin); returns the screen after it:
-//       tap N | type N text | back | quit       the user's commands
+//       tap N | type N text | back | home | quit   the user's commands (home: Android's Home key)
 //       ok | cancel | tap N | type text         answer the open dialog (alert: ok/cancel, action sheet: tap N
 //                                               or cancel, prompt: type text, then ok or cancel)
 //       open URI                                the device opens a link (as Deliver)
@@ -66,6 +69,7 @@ namespace AndroidHost
         static readonly List<Exception> _errors = new List<Exception>();
         static readonly List<(int Id, Notification Notification)> _notifications = new List<(int, Notification)>();
         static bool _topResumed;
+        static bool _home;
 
         public static TextWriter Out { get; set; } = Console.Out;
 
@@ -161,6 +165,7 @@ namespace AndroidHost
             _appeared.Clear();
             _dialogsSubscribed = false;
             _topResumed = false;
+            _home = false;
             PushService.Reset();
             Forms.Reset();
             typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.Static | BindingFlags.NonPublic)?.Invoke(null, null);
@@ -301,11 +306,21 @@ namespace AndroidHost
             }
 
             var top = Activity;
+            var fromHome = _home;
+            _home = false;
             var singleTop = type.GetCustomAttribute<ActivityAttribute>()?.LaunchMode == LaunchMode.SingleTop
                 || intent.Flags.HasFlag(ActivityFlags.SingleTop);
             if (top != null && top.GetType() == type && singleTop)
             {
+                // From the background the activity restarts, takes the intent, then resumes.
+                if (fromHome)
+                    top.PerformStart();
                 top.PerformNewIntent(intent);
+                if (fromHome)
+                {
+                    top.PerformResume();
+                    _topResumed = true;
+                }
                 return;
             }
 
@@ -318,7 +333,8 @@ namespace AndroidHost
             activity.PerformStart();
             activity.PerformResume();
             _topResumed = true;
-            top?.PerformStop();
+            if (!fromHome)
+                top?.PerformStop();
         }
 
         /// <summary>Activity.Finish: the activity pauses, stops and is destroyed; the one below resumes.</summary>
@@ -338,9 +354,10 @@ namespace AndroidHost
             if (wasTop && _topResumed)
                 activity.PerformPause();
             _activities.Remove(activity);
-            activity.PerformStop();
+            if (!(wasTop && _home))
+                activity.PerformStop();
             activity.PerformDestroy();
-            if (wasTop)
+            if (wasTop && !_home)
             {
                 _topResumed = false;
                 var below = Activity;
@@ -351,6 +368,28 @@ namespace AndroidHost
                     _topResumed = true;
                 }
             }
+        }
+
+        /// <summary>Android's Home key: the activity on top pauses and stops; the home screen shows.</summary>
+        static void goHome()
+        {
+            var top = Activity;
+            if (top == null || _home)
+                return;
+            if (_topResumed)
+                top.PerformPause();
+            _topResumed = false;
+            top.PerformStop();
+            _home = true;
+        }
+
+        /// <summary>The app's icon tapped on the home screen: the activity left there restarts and resumes.</summary>
+        static void returnFromHome()
+        {
+            _home = false;
+            Activity.PerformStart();
+            Activity.PerformResume();
+            _topResumed = true;
         }
 
         internal static void QuitApplication()

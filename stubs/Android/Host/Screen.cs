@@ -1,8 +1,11 @@
 // Part of the plain stand-in for Android (see Host.cs): the text screen. It shows the page on top
 // (the last modal page, or the main page, followed through navigation, flyout and tabbed pages),
 // numbering its labels, entries, buttons, toolbar items and list rows, then the open dialog and the
-// notifications; it carries out the user's commands on them. As the Android platform does, it sends
-// Appearing/Disappearing to the pages that come on and go off the screen.
+// notifications; it carries out the user's commands on them. A list row is one line (its texts and
+// image file names); after it come what the row itself lets the user touch (its text fields, tappable
+// views and long-press menu items), and a list that can be pulled to refresh shows that first. As the
+// Android platform does, it sends Appearing/Disappearing to the pages that come on and go off the screen
+// (not when the app goes to the background and back).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -154,6 +157,8 @@ namespace AndroidHost
         /// </summary>
         static void reconcilePages()
         {
+            if (_home)
+                return;
             var shown = new List<Page>();
             collectShown(rootPage(), shown);
             foreach (var page in _appeared.Where(p => !shown.Contains(p)).Reverse().ToList())
@@ -217,12 +222,13 @@ namespace AndroidHost
             items = new List<Item>();
             var text = new StringBuilder();
             var root = rootPage();
-            if (Activity == null)
+            if (Activity == null || _home)
             {
                 text.AppendLine("== Home screen ==");
                 var launcher = activityTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
                 if (launcher != null)
-                    add(items, text, "[App] " + resolveLabel(launcher.GetCustomAttribute<ActivityAttribute>().Label), () => launchMainActivity());
+                    add(items, text, "[App] " + resolveLabel(launcher.GetCustomAttribute<ActivityAttribute>().Label),
+                        () => { if (Activity == null) launchMainActivity(); else returnFromHome(); });
             }
             else if (root == null)
             {
@@ -311,10 +317,7 @@ namespace AndroidHost
                 case Entry _:
                 case Editor _:
                 case SearchBar _:
-                    var input = (InputView)element;
-                    var shownText = input is Entry entry && entry.IsPassword ? new string('*', input.Text?.Length ?? 0) : input.Text;
-                    add(items, text, $"[{element.GetType().Name} \"{input.Placeholder}\"]: {shownText}", null,
-                        input.IsEnabled && !input.IsReadOnly ? value => type(input, value) : (Action<string>)null);
+                    addInput((InputView)element, items, text, "");
                     return;
                 case Switch toggle:
                     add(items, text, $"[Switch: {(toggle.IsToggled ? "on" : "off")}]", toggle.IsEnabled ? () => toggle.IsToggled = !toggle.IsToggled : (Action)null);
@@ -335,9 +338,19 @@ namespace AndroidHost
                 add(items, text, "[" + describeView(view) + "]", tapOf(view));
         }
 
+        static void addInput(InputView input, List<Item> items, StringBuilder text, string indent)
+        {
+            var shownText = input is Entry entry && entry.IsPassword ? new string('*', input.Text?.Length ?? 0) : input.Text;
+            add(items, text, $"[{input.GetType().Name} \"{input.Placeholder}\"]: {shownText}", null,
+                input.IsEnabled && !input.IsReadOnly ? value => type(input, value) : (Action<string>)null, indent);
+        }
+
         static void walkList(ListView listView, List<Item> items, StringBuilder text)
         {
             var controller = (IListViewController)listView;
+            // The pull-down gesture (the renderer's swipe-to-refresh layout) raises Refreshing and the RefreshCommand.
+            if (listView.IsPullToRefreshEnabled && controller.RefreshAllowed)
+                add(items, text, "[Pull to refresh]", controller.SendRefreshing);
             if (controller.HeaderElement != null)
                 walk(controller.HeaderElement, items, text, "");
             var templatedItems = ((ITemplatedItemsView<Cell>)listView).TemplatedItems;
@@ -353,10 +366,41 @@ namespace AndroidHost
                     var groupIndex = g;
                     var index = i;
                     add(items, text, string.Join(" | ", cellTexts(cell)), () => listView.NotifyRowTapped(groupIndex, index, cell));
+                    if (cell is ViewCell viewCell)
+                        walkRow(viewCell.View, items, text);
+                    // A long press on the row opens its menu; choosing an item activates it.
+                    foreach (var menuItem in cell.ContextActions)
+                        add(items, text, "[Menu: " + menuItem.Text + "]", menuItem.IsEnabled ? ((IMenuItemController)menuItem).Activate : (Action)null, indent: RowIndent);
                 }
             }
             if (controller.FooterElement != null)
                 walk(controller.FooterElement, items, text, "");
+        }
+
+        const string RowIndent = "    ";
+
+        /// <summary>The row's own text fields and tappable views (a tap gesture with a handler or a command), each an item.</summary>
+        static void walkRow(Element element, List<Item> items, StringBuilder text)
+        {
+            if (element == null || element is VisualElement visual && !visual.IsVisible)
+                return;
+            if (element is InputView input)
+            {
+                addInput(input, items, text, RowIndent);
+                return;
+            }
+            var recognizer = (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault(r => r.Command != null
+                || typeof(TapGestureRecognizer).GetField(nameof(TapGestureRecognizer.Tapped), BindingFlags.Instance | BindingFlags.NonPublic).GetValue(r) != null);
+            if (recognizer != null)
+            {
+                var texts = new List<string>();
+                viewTexts(element, texts);
+                add(items, text, texts.Count > 0 ? string.Join(" | ", texts) : "[" + element.GetType().Name + "]",
+                    () => sendTapped(recognizer, (View)element), indent: RowIndent);
+                return;
+            }
+            foreach (var child in children(element).ToList())
+                walkRow(child, items, text);
         }
 
         static IEnumerable<string> cellTexts(Cell cell)
@@ -382,9 +426,11 @@ namespace AndroidHost
         {
             if (element == null || element is VisualElement visual && !visual.IsVisible)
                 return;
+            var source = element is View ? element.GetType().GetProperty("Source")?.GetValue(element) : null;
             var value = element is Label label ? label.FormattedText?.ToString() ?? label.Text
                 : element is Button button ? button.Text
                 : element is InputView input ? input.Text
+                : source != null && !string.IsNullOrEmpty(describe(source)) ? "[" + describe(source) + "]"
                 : null;
             if (!string.IsNullOrWhiteSpace(value))
                 texts.Add(value.Trim());
@@ -433,7 +479,7 @@ namespace AndroidHost
             switch (source)
             {
                 case FileImageSource file:
-                    return file.File;
+                    return System.IO.Path.GetFileName(file.File);
                 case UriImageSource uri:
                     return uri.Uri?.ToString();
                 case null:
@@ -550,9 +596,12 @@ namespace AndroidHost
                         dialog.answer(dialog.CancelButton);
                         return null;
                     }
-                    if (Activity == null)
+                    if (Activity == null || _home)
                         return "the home screen has nothing to go back to";
                     Activity.OnBackPressed();
+                    return null;
+                case "home":
+                    goHome();
                     return null;
                 case "open":
                     startActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(rest)));
@@ -560,7 +609,7 @@ namespace AndroidHost
                 case "push":
                     return null;
                 default:
-                    return "unknown command: " + verb + " (tap N, type N text, back, ok, cancel, open URI, push KEY=VALUE..., quit)";
+                    return "unknown command: " + verb + " (tap N, type N text, back, home, ok, cancel, open URI, push KEY=VALUE..., quit)";
             }
         }
 
