@@ -426,11 +426,11 @@ namespace AndroidHost
         {
             if (element == null || element is VisualElement visual && !visual.IsVisible)
                 return;
-            var source = element is View ? element.GetType().GetProperty("Source")?.GetValue(element) : null;
+            var image = element is View ? describe(element.GetType().GetProperty("Source")?.GetValue(element)) : null;
             var value = element is Label label ? label.FormattedText?.ToString() ?? label.Text
                 : element is Button button ? button.Text
                 : element is InputView input ? input.Text
-                : source != null && !string.IsNullOrEmpty(describe(source)) ? "[" + describe(source) + "]"
+                : !string.IsNullOrEmpty(image) ? "[" + image + "]"
                 : null;
             if (!string.IsNullOrWhiteSpace(value))
                 texts.Add(value.Trim());
