@@ -302,13 +302,14 @@ namespace SmartTask
 				// Only payloads with a TASKID key open a page; any other payload is ignored.
 				if (additional.ContainsKey("TASKID"))
 		        {
-			        // Opening assumes the first modal page is a NavigationPage; Convert.ToInt32
-			        // throws on a non-numeric id, and that error is logged rather than shown.
+			        // The page opens on the first modal page, or on the main page when none is open (it is the
+			        // root after a start with a kept session); Convert.ToInt32 throws on a non-numeric id, and
+			        // that error is logged rather than shown.
 			        var detailsPage = new TaskDetailsPage(Convert.ToInt32(additional["TASKID"]), new List<TaskItem>())
 			        {
 				        Padding = DefaultValues.DefaultThickness
 			        };
-			        (this.MainPage.Navigation.ModalStack[0] as NavigationPage)?.CurrentPage.Navigation.PushAsync(detailsPage);
+			        ((this.MainPage.Navigation.ModalStack.FirstOrDefault() ?? this.MainPage) as NavigationPage)?.CurrentPage.Navigation.PushAsync(detailsPage);
 		        }
 	        }
 	        catch(Exception exc)

@@ -95,11 +95,21 @@ namespace App.Tests
                 {
                     new WebServiceURLViewModel { Title = "Main", WebServiceUrl = _app.ServiceUrl, FullWebServiceUrl = _app.ServiceUrl },
                     new WebServiceURLViewModel { Title = "Second", WebServiceUrl = secondUrl, FullWebServiceUrl = secondUrl },
+                    new WebServiceURLViewModel { Title = "Closed", WebServiceUrl = "http://127.0.0.1:9/ws/webservice.asmx" },
                 };
                 _app.SignIn("mark", "mark123");
+                OpenCommonMenu();
+
+                // A service that does not answer: each tap checks it again.
+                for (var i = 0; i < 2; i++)
+                {
+                    _app.Tap("Closed");
+                    Assert.StartsWith("Unable to connect", Host.PendingDialog?.Message);
+                    Host.PendingDialog.Accept();
+                    Host.WaitIdle();
+                }
 
                 // The second service has no login yet: the account-adding login page opens.
-                OpenCommonMenu();
                 _app.Tap("Second");
                 Assert.True(((LoginPage)_app.FrontPage).ViewModel.IsAccountAdding);
                 _app.Type("[Entry \"Login\"]", "tom");

@@ -145,8 +145,10 @@ namespace App.Tests
         public void DetailsAreGroupedIntoAttachmentsDiscussionAndHistory()
         {
             _app.SignIn("mark", "mark123");
-            var details = Host.Run(() => new TaskDetailsPageViewModel { Id = 2, Tasks = new List<TaskItem>() });
+            // No task list to page through (Tasks unset): both arrows are grey.
+            var details = Host.Run(() => new TaskDetailsPageViewModel { Id = 2 });
             Host.RunAsync(() => details.LoadTaskDetails()).Wait();
+            Assert.Equal(Color.FromHex("#BCBCBC"), details.NextArrowColor);
 
             Assert.Equal(new[] { Resources.Attachments, Resources.Discussion, Resources.TaskChanges }, details.Groups.Select(g => g.Name));
             Assert.Equal(new[] { "NoItems:" + Resources.NoAttachments, "AddAttachment" }, Rows(details.AttachmentsGroup));

@@ -59,6 +59,8 @@ namespace App.Tests
             Assert.IsType<TaskDetailsPage>(_app.FrontPage);
             Assert.Contains(Task1, _app.Screen());
             _app.Execute("back");
+            // At the root of the task list the back key is swallowed: the app stays signed in.
+            _app.Execute("back");
 
             // An ACTION message asks first.
             Host.Push(new Dictionary<string, string> { ["TASKID"] = "3", ["message"] = "Look at it", ["type"] = "ACTION" });
@@ -79,6 +81,14 @@ namespace App.Tests
             _app.Tap("[Notification]");
             Assert.IsType<TaskDetailsPage>(_app.FrontPage);
             Assert.Contains(Task1, _app.Screen());
+
+            // Started again with the session kept, the main page is the root: a push still opens the task.
+            _app.Launch();
+            Host.WaitIdle();
+            Assert.Empty(_app.FrontPage.Navigation.ModalStack);
+            Host.Push(new Dictionary<string, string> { ["TASKID"] = "3", ["message"] = "Task changed" });
+            Assert.IsType<TaskDetailsPage>(_app.FrontPage);
+            Assert.Contains(Task3, _app.Screen());
         }
     }
 }

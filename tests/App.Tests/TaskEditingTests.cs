@@ -74,8 +74,9 @@ namespace App.Tests
             var toasts = Toasts(() => _app.Tap("Create"));
             Assert.Contains("[Toast] Fill in the required field: Performer", toasts);
             Assert.Equal(count, AllTasks().Length);
+            // The form stays open to fill the field in.
+            Assert.IsType<AddTaskPage>(_app.FrontPage);
 
-            _app.Tap("plus_black");
             TapAfter("To:");
             _app.Tap("Nina Park");
             TapAfter("Participants:");

@@ -102,7 +102,7 @@ namespace SmartTask.Helpers
             // iOS installs through an itms-services manifest link. Android downloads the apk
             // directly.
             var appPath = Device.RuntimePlatform == Device.Android ? "https://updates.example/apps/SmartTask.apk" :
-											"itms-services://?action=download-manifest&amp;url=https://updates.example/apps/SmartTask.plist";
+											"itms-services://?action=download-manifest&url=https://updates.example/apps/SmartTask.plist";
 
             await DependencyService.Get<IUpdateProvider>().UpdateApp(appPath, Resources.UpdateDownloading);
         }

@@ -103,8 +103,9 @@ namespace SmartTask.View
             }
 
             var result = ViewModel.CheckRequiredFields();
+            var isFilled = result == null;
 
-            if (result == null)
+            if (isFilled)
             {
                 // Reached only when CheckRequiredFields returned null; a non-null result from it
                 // is a failed validation and skips the save entirely.
@@ -112,11 +113,13 @@ namespace SmartTask.View
                     await ViewModel.AddTask().ExecuteWithLoading(Properties.Resources.CreatingTask);
             }
 
-            // On failure the page is popped before the toast, so the user returns to the previous
-            // screen; an empty error message falls back to the no-rights text.
+            // When the save fails the page is popped before the toast, so the user returns to the previous
+            // screen; an empty required field keeps the form open. An empty error message falls back to
+            // the no-rights text.
             if (!result.Success)
             {
-                await Navigation.PopAsync();
+                if (isFilled)
+                    await Navigation.PopAsync();
                 var mess = result.ErrorMessage;
                 if (string.IsNullOrEmpty(mess))
                     mess = Properties.Resources.NoRightsChangeTaskDesc;

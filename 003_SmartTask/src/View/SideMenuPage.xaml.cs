@@ -212,9 +212,13 @@ namespace SmartTask.View
 
 			var url = await ConnectionHelper.CheckConnection (service.ServiceUrl, true);
 
-			// An empty result leaves the active URL and account unchanged.
+			// An empty result leaves the active URL and account unchanged; the selection is cleared so
+			// the same service can be tapped again.
 			if (string.IsNullOrEmpty(url))
+			{
+				servicesListView.SelectedItem = null;
 				return;
+			}
 
 			Common.Core.Helpers.Settings.Url = url;
 

@@ -76,6 +76,8 @@ namespace SmartTask.View
 
 			if (_isNew) {
 				UrlAdded?.Invoke(this, new UrlAddedEventArgs(ViewModel));
+			} else {
+				UrlEdited?.Invoke(this, new EventArgs());
 			}
 
 			ViewModel.IsCurrent = true;

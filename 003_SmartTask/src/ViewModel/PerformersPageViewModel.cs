@@ -104,9 +104,8 @@ namespace SmartTask.ViewModel
         /// </summary>
         async Task refreshPersons(bool onlyUpdate = true)
         {
-            // A failed load becomes an empty list and overwrites the cached participants, so the
-            // next call takes the loading path.
-            var members = await MemberRepository.LoadTaskParticipants() ?? new List<Member>();
+            // A failed load keeps the cached participants; with none cached it becomes an empty list.
+            var members = await MemberRepository.LoadTaskParticipants() ?? SmartTask.Helpers.Settings.Participants ?? new List<Member>();
             SmartTask.Helpers.Settings.Participants = members;
 
             var savedContacts = await LocalDatabase.Instance.GetContactsAsync();

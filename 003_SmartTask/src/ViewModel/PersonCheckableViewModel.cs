@@ -92,10 +92,10 @@ namespace SmartTask.ViewModel
                 return;
             }
 
-            // The lookup runs synchronously because constructors cannot await; it may return null
-            // for an unknown id.
+            // The lookup runs synchronously because constructors cannot await; for an unknown id it
+            // returns null, and the participant's own id and name are shown.
             var contact = AsyncHelpers.RunSync(() => LocalDatabase.Instance.GetContactAsync(participant.UserId));
-            fillWithContact(contact);
+            fillWithContact(contact ?? new Contact(participant.UserId) { Name = participant.UserFio });
         }
 
         /// <summary>

@@ -280,7 +280,7 @@ namespace SmartTask.ViewModel
             Services = new ObservableCollectionFast<ServiceViewModel>();
             foreach (var url in Common.Core.Helpers.Settings.Urls)
             {
-                if (url.FullWebServiceUrl == Common.Core.Helpers.Settings.Url)
+                if ((url.FullWebServiceUrl ?? url.WebServiceUrl) == Common.Core.Helpers.Settings.Url)
                 {
                     continue;
                 }

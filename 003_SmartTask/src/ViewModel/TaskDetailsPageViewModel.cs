@@ -37,9 +37,9 @@ namespace SmartTask.ViewModel
             {
                 SetPropertyChanged(ref _taskDetails, value);
                 // Changing the task also recomputes the arrows: green when a neighbour exists in
-                // Tasks, grey at either end.
+                // Tasks, grey at either end or with no Tasks.
                 var taskIndex = GetTaskIndex(TaskDetails.Id);
-                NextArrowColor = Color.FromHex(taskIndex < Tasks.Count - 1 ? "#91C04F" : "#BCBCBC");
+                NextArrowColor = Color.FromHex(taskIndex < (Tasks?.Count ?? 0) - 1 ? "#91C04F" : "#BCBCBC");
                 PrevArrowColor = Color.FromHex(taskIndex > 0 ? "#91C04F" : "#BCBCBC");
             }
         }
@@ -254,8 +254,7 @@ namespace SmartTask.ViewModel
 
         public bool SwitchAnotherTask(bool toPrev)
         {
-            // Once the cache is set, this returns it without checking id, so the cache must track
-            // Id.
+            // The cache is used only while it still points at Id; otherwise the list is searched.
             _taskIndex = GetTaskIndex(Id);
             if (_taskIndex < 0)
                 return false;
@@ -283,8 +282,8 @@ namespace SmartTask.ViewModel
             if (Tasks == null)
                 return -1;
 
-            // A cached index wins over the search, even when a different id is passed in.
-            if (_taskIndex >= 0)
+            // A cached index wins over the search while it still points at this id.
+            if (_taskIndex >= 0 && _taskIndex < Tasks.Count && Tasks[_taskIndex].Id == id)
                 return _taskIndex;
 
             for (var i = 0; i < Tasks.Count; i++)
