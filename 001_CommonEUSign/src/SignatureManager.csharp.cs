@@ -73,15 +73,19 @@ namespace Common.EUSign
             // Offline mode is forced off for this call only.
             EUSettings.IsOfflineMode = false;
             EUSettings.CertificationCenter = certificateCenter;
-            var signature = await sign(fileBytes, key, password);
-            // Restoring happens only if sign completes; an exception from sign leaves the
-            // temporary authority and online mode saved.
-            EUSettings.IsOfflineMode = isOffline;
-            EUSettings.CertificationCenter = cc;
-            // The repository's cached key is dropped so a one-off key does not stay loaded for
-            // later Sign calls.
-            _repository.ClearStoredKey();
-            return signature;
+            try
+            {
+                return await sign(fileBytes, key, password);
+            }
+            finally
+            {
+                // Restored also when sign throws.
+                EUSettings.IsOfflineMode = isOffline;
+                EUSettings.CertificationCenter = cc;
+                // The repository's cached key is dropped so a one-off key does not stay loaded for
+                // later Sign calls.
+                _repository.ClearStoredKey();
+            }
         }
 
         /// <summary>
@@ -311,8 +315,10 @@ namespace Common.EUSign
                     var certificate = await FileSystem.Current.GetFileFromPathAsync(destinationDirectory + separator + certificateName);
                     if (certificate == null)
                     {
-                        var certificateStream = assembly.GetManifestResourceStream(assetsFileId);
-                        await createFile(certificateName, certificateStream, destinationDirectory);
+                        using (var certificateStream = assembly.GetManifestResourceStream(assetsFileId))
+                        {
+                            await createFile(certificateName, certificateStream, destinationDirectory);
+                        }
                     }
                 }
             }
