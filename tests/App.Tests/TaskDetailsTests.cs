@@ -84,7 +84,6 @@ namespace App.Tests
 
             // Started again with the session kept, the main page is the root: a push still opens the task.
             _app.Launch();
-            Host.WaitIdle();
             Assert.Empty(_app.FrontPage.Navigation.ModalStack);
             Host.Push(new Dictionary<string, string> { ["TASKID"] = "3", ["message"] = "Task changed" });
             Assert.IsType<TaskDetailsPage>(_app.FrontPage);
