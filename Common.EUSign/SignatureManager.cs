@@ -24,7 +24,7 @@ namespace Common.EUSign
         private static readonly ISignatureRepository _repository;
 
         private const string _centersFolderId = "Common.EUSign.Assets.eds_centers";
-        private const string _certficatesFolderId = "Common.EUSign.Assets.eds_certificates";
+        private const string _certificatesFolderId = "Common.EUSign.Assets.eds_certificates";
 
         private static bool _isUsbInited = false;
 
@@ -52,8 +52,7 @@ namespace Common.EUSign
 
         public static async Task<List<HardwareKey>> GetHardwareKeys()
         {
-            var res = await Task.Run(() => _repository.GetHardwareKeys());
-            return res;
+            return await Task.Run(() => _repository.GetHardwareKeys());
         }
 
         /// <summary>
@@ -222,16 +221,12 @@ namespace Common.EUSign
         /// </summary>
         public static List<KCC> GetKCCs()
         {
-            var centers = new List<KCC>();
             var assembly = typeof(SignatureManager).GetTypeInfo().Assembly;
             var stream = assembly.GetManifestResourceStream(_centersFolderId + ".CAs.json");
             using (var reader = new System.IO.StreamReader(stream))
             {
-                var content = reader.ReadToEnd();
-                centers = JsonConvert.DeserializeObject<List<KCC>>(content);
+                return JsonConvert.DeserializeObject<List<KCC>>(reader.ReadToEnd());
             }
-
-            return centers;
         }
 
 
@@ -304,14 +299,14 @@ namespace Common.EUSign
                 return;
             foreach (var assetsFileId in assetsFilesId)
             {
-                if (assetsFileId.Contains(_certficatesFolderId))
+                if (assetsFileId.Contains(_certificatesFolderId))
                 {
                     // For example "Common.EUSign.Assets.eds_certificates.ca.cer" becomes the file
                     // name "ca.cer".
-                    var certificateName = assetsFileId.Replace("Common.EUSign.Assets.eds_certificates.", string.Empty);
+                    var certificateName = assetsFileId.Replace(_certificatesFolderId + ".", string.Empty);
                     var destinationDirectory = _repository.GetStorageDirectory();
                     // UWP paths use backslashes; other platforms use forward slashes.
-                    var separator = Device.RuntimePlatform == "UWP" ? "\\" : "/";
+                    var separator = Device.RuntimePlatform == Device.UWP ? "\\" : "/";
                     var certificate = await FileSystem.Current.GetFileFromPathAsync(destinationDirectory + separator + certificateName);
                     if (certificate == null)
                     {
