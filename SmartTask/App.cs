@@ -172,7 +172,7 @@ namespace SmartTask
 
             // Team data is reloaded after every completed sign-in so Settings.Head and
             // Settings.Members match the signed-in user.
-            MessagingCenter.Subscribe<ApplicationBase>(this, "AuthenticationComplete", (arg) =>
+            MessagingCenter.Subscribe<ApplicationBase>(this, Messages.AuthenticationComplete, (arg) =>
             {
                 ReloadMembers();
             });
@@ -185,7 +185,7 @@ namespace SmartTask
             // this culture.
             SmartTask.Properties.Resources.Culture = new CultureInfo(Settings.Culture);
 
-            MessagingCenter.Subscribe<ApplicationBase, NotificationPayload>(this, "IncomingPayloadReceived", (sender, payload) =>
+            MessagingCenter.Subscribe<ApplicationBase, NotificationPayload>(this, Messages.IncomingPayloadReceived, (sender, payload) =>
             {
                 onNotificationReceived(payload);
             });

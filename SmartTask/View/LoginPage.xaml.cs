@@ -24,14 +24,14 @@ namespace SmartTask.View
 
 			ViewModel.IsRememberUser = true;
 
-			MessagingCenter.Subscribe<ApplicationBase, WebServiceURLViewModel>(this, "UrlEdit", async (sender, urlViewModel) =>
+			MessagingCenter.Subscribe<ApplicationBase, WebServiceURLViewModel>(this, Messages.UrlEdit, async (sender, urlViewModel) =>
 			{
 				await Navigation.PushAsync(new UrlEditPage(urlViewModel));
 			}, null);
 
 			// Also subscribes under "UrlEdit", but only for messages sent without a view model;
 			// this opens an empty URL editor.
-			MessagingCenter.Subscribe<ApplicationBase>(this, "UrlEdit", (sender) =>
+			MessagingCenter.Subscribe<ApplicationBase>(this, Messages.UrlEdit, (sender) =>
 			{
 				Navigation.PushAsync(new UrlEditPage());
 			}, null);
@@ -155,7 +155,7 @@ namespace SmartTask.View
 			if (loginSucces && ViewModel.IsAccountAdding)
 			{
 				await Navigation.PopModalAsync();
-				MessagingCenter.Send(ApplicationBase.Current, "AccountChangedAction");
+				MessagingCenter.Send(ApplicationBase.Current, Messages.AccountChangedAction);
 			}
 		}
 

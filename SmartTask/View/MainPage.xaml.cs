@@ -38,19 +38,19 @@ namespace SmartTask.View
         {
             // Each subscription is keyed by the ApplicationBase sender type, the message name and
             // the argument type. UnsubscribeMessages must repeat exactly these.
-            MessagingCenter.Subscribe<ApplicationBase>(this, "ToggleSideMenuAction", (page) =>
+            MessagingCenter.Subscribe<ApplicationBase>(this, Messages.ToggleSideMenuAction, (page) =>
             {
                 IsPresented = !IsPresented;
             });
-            MessagingCenter.Subscribe<ApplicationBase, bool>(this, "MenuEnableChangedAction", (sender, enabled) =>
+            MessagingCenter.Subscribe<ApplicationBase, bool>(this, Messages.MenuEnableChangedAction, (sender, enabled) =>
             {
                 IsGestureEnabled = enabled;
             });
-            MessagingCenter.Subscribe<ApplicationBase, FolderViewModel>(this, "FolderClickedAction", (sender, folder) =>
+            MessagingCenter.Subscribe<ApplicationBase, FolderViewModel>(this, Messages.FolderClickedAction, (sender, folder) =>
             {
                 IsPresented = false;
             });
-            MessagingCenter.Subscribe<ApplicationBase, Dictionary<string, object>>(this, "PersonClickedAction", (sender, args) =>
+            MessagingCenter.Subscribe<ApplicationBase, Dictionary<string, object>>(this, Messages.PersonClickedAction, (sender, args) =>
             {
                 IsPresented = false;
                 // The dictionary must hold a string "USERID" and a FolderViewModel "FOLDER". A
@@ -58,25 +58,25 @@ namespace SmartTask.View
                 var page = new PersonTasksPage((string)args["USERID"], (FolderViewModel)args["FOLDER"]) { Padding = DefaultValues.DefaultThickness };
                 Navigation.PushAsync(page);
             });
-            MessagingCenter.Subscribe<ApplicationBase, Dictionary<string, object>>(this, "TaskClickedAction", (sender, taskArgs) =>
+            MessagingCenter.Subscribe<ApplicationBase, Dictionary<string, object>>(this, Messages.TaskClickedAction, (sender, taskArgs) =>
             {
                 IsPresented = false;
                 // "ID" must be a boxed int; unboxing any other numeric type throws.
                 var page = new TaskDetailsPage((int)taskArgs["ID"], (List<Model.TaskItem>)taskArgs["LIST"]) { Padding = DefaultValues.DefaultThickness };
                 Navigation.PushAsync(page);
             });
-            MessagingCenter.Subscribe<ApplicationBase, AddTaskPage>(this, "AddTaskClickedAction", (sender, addTaskPage) =>
+            MessagingCenter.Subscribe<ApplicationBase, AddTaskPage>(this, Messages.AddTaskClickedAction, (sender, addTaskPage) =>
             {
                 IsPresented = false;
                 Navigation.PushAsync(addTaskPage);
             });
-            MessagingCenter.Subscribe<ApplicationBase>(this, "ChangePasswordClickedAction", (sender) =>
+            MessagingCenter.Subscribe<ApplicationBase>(this, Messages.ChangePasswordClickedAction, (sender) =>
             {
                 IsPresented = false;
                 var page = new ChangePasswordPage() { Padding = DefaultValues.DefaultThickness };
                 Navigation.PushAsync(page);
             });
-            MessagingCenter.Subscribe<ApplicationBase>(this, "AddAccountClickedAction", (sender) =>
+            MessagingCenter.Subscribe<ApplicationBase>(this, Messages.AddAccountClickedAction, (sender) =>
             {
                 // Added modally inside its own NavigationPage so it gets its own stack. The side
                 // menu is left as it is.
@@ -85,13 +85,13 @@ namespace SmartTask.View
             });
             // Same message name as the next subscription but without an argument. It only reloads
             // data for the account already logged in.
-            MessagingCenter.Subscribe<ApplicationBase>(this, "AccountChangedAction", (sender) =>
+            MessagingCenter.Subscribe<ApplicationBase>(this, Messages.AccountChangedAction, (sender) =>
             {
                 onAccountChanged();
             });
             // With a service URL, it first logs in with that service's saved account and then
             // reloads.
-            MessagingCenter.Subscribe<ApplicationBase, string>(this, "AccountChangedAction", async (sender, serviceUrl) =>
+            MessagingCenter.Subscribe<ApplicationBase, string>(this, Messages.AccountChangedAction, async (sender, serviceUrl) =>
             {
                 var loading = UserDialogs.Instance.Loading(Properties.Resources.Loading);
                 var account = Common.Core.Helpers.Settings.Utility.FindAccountForService(serviceUrl);
@@ -103,7 +103,7 @@ namespace SmartTask.View
 
                 Common.Core.Helpers.LogHelper.WriteToLog("ChangeAccount", "Changed", "");
             });
-            MessagingCenter.Subscribe<ApplicationBase, string>(this, "AddLoginForServiceAction", (sender, serviceUrl) =>
+            MessagingCenter.Subscribe<ApplicationBase, string>(this, Messages.AddLoginForServiceAction, (sender, serviceUrl) =>
             {
                 var viewModel = new AuthenticationViewModel() {HasSettings = false};
                 viewModel.Url = serviceUrl;
@@ -111,7 +111,7 @@ namespace SmartTask.View
                 var page = new LoginPage(viewModel) { Padding = DefaultValues.DefaultThickness };
                 Navigation.PushModalAsync(new NavigationPage(page));
             });
-            MessagingCenter.Subscribe<ApplicationBase>(this, "ServicesChangedAction", (sender) =>
+            MessagingCenter.Subscribe<ApplicationBase>(this, Messages.ServicesChangedAction, (sender) =>
             {
             });
         }
@@ -162,18 +162,18 @@ namespace SmartTask.View
         /// </summary>
         public void UnsubscribeMessages()
         {
-            MessagingCenter.Unsubscribe<ApplicationBase>(this, "ToggleSideMenuAction");
-            MessagingCenter.Unsubscribe<ApplicationBase, bool>(this, "MenuEnableChangedAction");
-            MessagingCenter.Unsubscribe<ApplicationBase, FolderViewModel>(this, "FolderClickedAction");
-            MessagingCenter.Unsubscribe<ApplicationBase, Dictionary<string, object>>(this, "PersonClickedAction");
-            MessagingCenter.Unsubscribe<ApplicationBase, Dictionary<string, object>>(this, "TaskClickedAction");
-            MessagingCenter.Unsubscribe<ApplicationBase, AddTaskPage>(this, "AddTaskClickedAction");
-            MessagingCenter.Unsubscribe<ApplicationBase>(this, "ChangePasswordClickedAction");
-            MessagingCenter.Unsubscribe<ApplicationBase>(this, "AddAccountClickedAction");
-            MessagingCenter.Unsubscribe<ApplicationBase>(this, "AccountChangedAction");
-            MessagingCenter.Unsubscribe<ApplicationBase, string>(this, "AccountChangedAction");
-            MessagingCenter.Unsubscribe<ApplicationBase, string>(this, "AddLoginForServiceAction");
-            MessagingCenter.Unsubscribe<ApplicationBase>(this, "ServicesChangedAction");
+            MessagingCenter.Unsubscribe<ApplicationBase>(this, Messages.ToggleSideMenuAction);
+            MessagingCenter.Unsubscribe<ApplicationBase, bool>(this, Messages.MenuEnableChangedAction);
+            MessagingCenter.Unsubscribe<ApplicationBase, FolderViewModel>(this, Messages.FolderClickedAction);
+            MessagingCenter.Unsubscribe<ApplicationBase, Dictionary<string, object>>(this, Messages.PersonClickedAction);
+            MessagingCenter.Unsubscribe<ApplicationBase, Dictionary<string, object>>(this, Messages.TaskClickedAction);
+            MessagingCenter.Unsubscribe<ApplicationBase, AddTaskPage>(this, Messages.AddTaskClickedAction);
+            MessagingCenter.Unsubscribe<ApplicationBase>(this, Messages.ChangePasswordClickedAction);
+            MessagingCenter.Unsubscribe<ApplicationBase>(this, Messages.AddAccountClickedAction);
+            MessagingCenter.Unsubscribe<ApplicationBase>(this, Messages.AccountChangedAction);
+            MessagingCenter.Unsubscribe<ApplicationBase, string>(this, Messages.AccountChangedAction);
+            MessagingCenter.Unsubscribe<ApplicationBase, string>(this, Messages.AddLoginForServiceAction);
+            MessagingCenter.Unsubscribe<ApplicationBase>(this, Messages.ServicesChangedAction);
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace SmartTask.View
 			// The page is root only when it is given neither a user nor a folder.
 			_isRoot = userId == null && folder == null;
 			NavigationPage.SetHasNavigationBar(this, false);
-			MessagingCenter.Subscribe<ApplicationBase, FolderViewModel>(this, "FolderClickedAction", async (page, newFolder) =>
+			MessagingCenter.Subscribe<ApplicationBase, FolderViewModel>(this, Messages.FolderClickedAction, async (page, newFolder) =>
 			{
 				_activeFolderCount = newFolder.Count;
 				ViewModel.Folder = newFolder;
@@ -74,14 +74,14 @@ namespace SmartTask.View
 			// Unsubscribe before subscribing so a page that appears again, or one already
 			// subscribed in the constructor, gets one folder handler rather than two; each
 			// subscription would otherwise run the refresh.
-			MessagingCenter.Unsubscribe<ApplicationBase, FolderViewModel>(this, "FolderClickedAction");
-			MessagingCenter.Subscribe<ApplicationBase, FolderViewModel>(this, "FolderClickedAction", async (page, folder) =>
+			MessagingCenter.Unsubscribe<ApplicationBase, FolderViewModel>(this, Messages.FolderClickedAction);
+			MessagingCenter.Subscribe<ApplicationBase, FolderViewModel>(this, Messages.FolderClickedAction, async (page, folder) =>
 			{
 				_activeFolderCount = folder.Count;
 				ViewModel.Folder = folder;
 				await RefreshOnlyTasks();
 			});
-			MessagingCenter.Subscribe<ApplicationBase, bool>(this, "RefreshTasksAction", async (page, doAsync) =>
+			MessagingCenter.Subscribe<ApplicationBase, bool>(this, Messages.RefreshTasksAction, async (page, doAsync) =>
 				{
 					await RefreshOnlyTasks(doAsync);
 					// The flag is set after the refresh finishes, so the next tap on the left
@@ -94,8 +94,8 @@ namespace SmartTask.View
 		protected override void OnDisappearing()
 		{
 			base.OnDisappearing();
-			MessagingCenter.Unsubscribe<ApplicationBase, FolderViewModel>(this, "FolderClickedAction");
-			MessagingCenter.Unsubscribe<ApplicationBase, bool>(this, "RefreshTasksAction");
+			MessagingCenter.Unsubscribe<ApplicationBase, FolderViewModel>(this, Messages.FolderClickedAction);
+			MessagingCenter.Unsubscribe<ApplicationBase, bool>(this, Messages.RefreshTasksAction);
 		}
 
 		async void setPhoto()
@@ -150,11 +150,11 @@ namespace SmartTask.View
 					{"ISMY", ViewModel.IsMy},
 					{"NEEDRELOAD", _needRefreshAllTasks},
 				};
-				MessagingCenter.Send(ApplicationBase.Current, "ReloadFoldersAction", tempDict);
+				MessagingCenter.Send(ApplicationBase.Current, Messages.ReloadFoldersAction, tempDict);
 				_needRefreshAllTasks = false;
 			}
 			else
-				MessagingCenter.Send(ApplicationBase.Current, "ToggleSideMenuAction");
+				MessagingCenter.Send(ApplicationBase.Current, Messages.ToggleSideMenuAction);
 		}
 
 		void onAnalyticsTapped(object sender, EventArgs e)
@@ -175,7 +175,7 @@ namespace SmartTask.View
 			{
 				await RefreshTasks(true);
 			};
-			MessagingCenter.Send(ApplicationBase.Current, "AddTaskClickedAction", newTaskPage);
+			MessagingCenter.Send(ApplicationBase.Current, Messages.AddTaskClickedAction, newTaskPage);
 		}
 
 		void onMyTapped(object sender, EventArgs e)
@@ -206,7 +206,7 @@ namespace SmartTask.View
 				{"ISMY", ViewModel.IsMy},
 				{"NEEDRELOAD", true},
 			};
-			MessagingCenter.Send(ApplicationBase.Current, "ReloadFoldersAction", tempDict);
+			MessagingCenter.Send(ApplicationBase.Current, Messages.ReloadFoldersAction, tempDict);
 		}
 		public async Task RefreshOnlyTasks(bool doAsync = false)
 		{
@@ -219,7 +219,7 @@ namespace SmartTask.View
 			// _activeFolderCount stays 0 until a folder click sets it, so the first load with any
 			// tasks always sends.
 			if (ViewModel.Tasks.Count != _activeFolderCount)
-				MessagingCenter.Send(ApplicationBase.Current, "UpdateActiveFolderCountAction", ViewModel.Tasks.Count);
+				MessagingCenter.Send(ApplicationBase.Current, Messages.UpdateActiveFolderCountAction, ViewModel.Tasks.Count);
 			LogHelper.WriteToLog("LoadPerformers", "Response");
 		}
 		async Task RefreshTasks(bool needRefreshAllTasks = false)
@@ -254,7 +254,7 @@ namespace SmartTask.View
 				{"LIST", ViewModel.TasksList},
 			};
 			// The receiver gets both the tapped id and the whole list.
-			MessagingCenter.Send(ApplicationBase.Current, "TaskClickedAction", tempDict);
+			MessagingCenter.Send(ApplicationBase.Current, Messages.TaskClickedAction, tempDict);
 		}
 
 		async void OnDeleteTask(object sender, EventArgs e)

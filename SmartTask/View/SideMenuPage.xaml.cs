@@ -14,6 +14,7 @@ using System.Linq;
 using Plugin.FilePicker.Abstractions;
 using Acr.UserDialogs;
 using SmartTask.Interfaces;
+using SmartTask.Tools;
 using System.Collections.ObjectModel;
 using Common.Core.ViewModel;
 using Settings = SmartTask.Helpers.Settings;
@@ -43,7 +44,7 @@ namespace SmartTask.View
 		{
 			base.OnAppearing ();
 
-			MessagingCenter.Subscribe (this, "ReloadFoldersAction", (ApplicationBase page) =>
+			MessagingCenter.Subscribe (this, Messages.ReloadFoldersAction, (ApplicationBase page) =>
 				{
 				    resetFolders();
 				});
@@ -51,19 +52,19 @@ namespace SmartTask.View
 			// Registered under the same message name as the handler above. MessagingCenter tells
 			// them apart by argument types, so OnDisappearing must unsubscribe each one with
 			// matching type arguments.
-			MessagingCenter.Subscribe (this, "ReloadFoldersAction", (ApplicationBase page, Dictionary<string, object> folderArgs) =>
+			MessagingCenter.Subscribe (this, Messages.ReloadFoldersAction, (ApplicationBase page, Dictionary<string, object> folderArgs) =>
 			{
 			    resetFolders(false, (bool)folderArgs["NEEDRELOAD"],
                     (bool)folderArgs["ISMY"], (string)folderArgs["USERID"]);
             });
 
-            MessagingCenter.Subscribe(this, "UpdateActiveFolderCountAction", (ApplicationBase appBase, int count) =>
+            MessagingCenter.Subscribe(this, Messages.UpdateActiveFolderCountAction, (ApplicationBase appBase, int count) =>
 				{
 					if(_currentFolder != null)
 						_currentFolder.Count = count;
 				});
 
-			MessagingCenter.Subscribe (this, "UserLogout", (ApplicationBase appBase) =>
+			MessagingCenter.Subscribe (this, Messages.UserLogout, (ApplicationBase appBase) =>
 				{
 				});
 
@@ -80,10 +81,10 @@ namespace SmartTask.View
         {
             base.OnDisappearing ();
 
-			MessagingCenter.Unsubscribe<ApplicationBase> (this, "ReloadFoldersAction");
-			MessagingCenter.Unsubscribe<ApplicationBase,Dictionary<string,object>> (this, "ReloadFoldersAction");
-			MessagingCenter.Unsubscribe<ApplicationBase, int> (this, "UpdateActiveFolderCountAction");
-			MessagingCenter.Unsubscribe<ApplicationBase> (this, "UserLogout");
+			MessagingCenter.Unsubscribe<ApplicationBase> (this, Messages.ReloadFoldersAction);
+			MessagingCenter.Unsubscribe<ApplicationBase,Dictionary<string,object>> (this, Messages.ReloadFoldersAction);
+			MessagingCenter.Unsubscribe<ApplicationBase, int> (this, Messages.UpdateActiveFolderCountAction);
+			MessagingCenter.Unsubscribe<ApplicationBase> (this, Messages.UserLogout);
 		}
 
 	    void onCommonTapped(object sender, EventArgs e)
@@ -200,7 +201,7 @@ namespace SmartTask.View
 	        _currentFolder = folder;
 	        if (reloadTasks)
 	        {
-	            MessagingCenter.Send(ApplicationBase.Current, "FolderClickedAction", folder);
+	            MessagingCenter.Send(ApplicationBase.Current, Messages.FolderClickedAction, folder);
 	        }
 	    }
 
@@ -233,9 +234,9 @@ namespace SmartTask.View
 
 			// A service without a login goes to the add-login flow instead of switching accounts.
 			if (string.IsNullOrEmpty (service.Login))
-				MessagingCenter.Send (ApplicationBase.Current, "AddLoginForServiceAction", service.ServiceUrl);
+				MessagingCenter.Send (ApplicationBase.Current, Messages.AddLoginForServiceAction, service.ServiceUrl);
 			else
-				MessagingCenter.Send (ApplicationBase.Current, "AccountChangedAction", service.ServiceUrl);
+				MessagingCenter.Send (ApplicationBase.Current, Messages.AccountChangedAction, service.ServiceUrl);
 
             // Clearing the selection lets the same service be tapped again, because ItemSelected
             // fires only when the selection changes.
@@ -258,7 +259,7 @@ namespace SmartTask.View
 				return;
 
 			if (action == Properties.Resources.Settings)
-				MessagingCenter.Send (ApplicationBase.Current, "OpenSettingsAction");
+				MessagingCenter.Send (ApplicationBase.Current, Messages.OpenSettingsAction);
 			else if (action == Properties.Resources.CheckForUpdates)
 			    CheckForUpdates();
 			else if (action == Properties.Resources.ChangePassword)
@@ -271,7 +272,7 @@ namespace SmartTask.View
 
 	    void onSettingsTapped(object sender, EventArgs e)
 	    {
-            MessagingCenter.Send(ApplicationBase.Current, "AddAccountClickedAction");
+            MessagingCenter.Send(ApplicationBase.Current, Messages.AddAccountClickedAction);
 	    }
 
         void onLoginEnabledTapped(object sender, EventArgs e)
@@ -354,7 +355,7 @@ namespace SmartTask.View
 
 	    public void GotoChangePassword()
 	    {
-            MessagingCenter.Send(ApplicationBase.Current, "ChangePasswordClickedAction");
+            MessagingCenter.Send(ApplicationBase.Current, Messages.ChangePasswordClickedAction);
 	    }
 
 	    protected async void Logout()

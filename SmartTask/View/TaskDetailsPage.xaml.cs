@@ -87,7 +87,7 @@ namespace SmartTask.View
       // stack.
       if(_needRefreshAllTasks)
       {
-        MessagingCenter.Send(ApplicationBase.Current, "RefreshTasksAction", false);
+        MessagingCenter.Send(ApplicationBase.Current, Tools.Messages.RefreshTasksAction, false);
 
         _needRefreshAllTasks = false;
       }

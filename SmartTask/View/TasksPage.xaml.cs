@@ -21,7 +21,7 @@ namespace SmartTask.View
 			InitializeComponent();
 			NavigationPage.SetHasNavigationBar(this, false);
 
-			MessagingCenter.Subscribe<ApplicationBase, ViewModel.FolderViewModel>(this, "FolderClickedAction", async (ApplicationBase page, ViewModel.FolderViewModel folder) =>
+			MessagingCenter.Subscribe<ApplicationBase, ViewModel.FolderViewModel>(this, Messages.FolderClickedAction, async (ApplicationBase page, ViewModel.FolderViewModel folder) =>
 			{
 				_activeFolderCount = folder.Count;
 				ViewModel.Folder = folder;
@@ -42,15 +42,15 @@ namespace SmartTask.View
 
 			// Drop any earlier handler before subscribing again, so each appearance leaves exactly
 			// one FolderClickedAction handler on this page.
-			MessagingCenter.Unsubscribe<ApplicationBase, ViewModel.FolderViewModel>(this, "FolderClickedAction");
-			MessagingCenter.Subscribe<ApplicationBase, ViewModel.FolderViewModel>(this, "FolderClickedAction", async (ApplicationBase page, ViewModel.FolderViewModel folder) =>
+			MessagingCenter.Unsubscribe<ApplicationBase, ViewModel.FolderViewModel>(this, Messages.FolderClickedAction);
+			MessagingCenter.Subscribe<ApplicationBase, ViewModel.FolderViewModel>(this, Messages.FolderClickedAction, async (ApplicationBase page, ViewModel.FolderViewModel folder) =>
 			{
 				_activeFolderCount = folder.Count;
 				ViewModel.Folder = folder;
 				await RefreshTasks();
 			});
 
-			MessagingCenter.Subscribe<ApplicationBase, bool>(this, "RefreshTasksAction", async (ApplicationBase page, bool doAsync) =>
+			MessagingCenter.Subscribe<ApplicationBase, bool>(this, Messages.RefreshTasksAction, async (ApplicationBase page, bool doAsync) =>
 			{
 				await RefreshTasks(doAsync);
 			});
@@ -59,8 +59,8 @@ namespace SmartTask.View
 		protected override void OnDisappearing()
 		{
 			base.OnDisappearing();
-			MessagingCenter.Unsubscribe<ApplicationBase, ViewModel.FolderViewModel>(this, "FolderClickedAction");
-			MessagingCenter.Unsubscribe<ApplicationBase, bool>(this, "RefreshTasksAction");
+			MessagingCenter.Unsubscribe<ApplicationBase, ViewModel.FolderViewModel>(this, Messages.FolderClickedAction);
+			MessagingCenter.Unsubscribe<ApplicationBase, bool>(this, Messages.RefreshTasksAction);
 		}
 
 		public void Reset()
@@ -82,7 +82,7 @@ namespace SmartTask.View
 
 		void onMenuTapped(object sender, EventArgs e)
 		{
-			MessagingCenter.Send(ApplicationBase.Current, "ToggleSideMenuAction");
+			MessagingCenter.Send(ApplicationBase.Current, Messages.ToggleSideMenuAction);
 		}
 		void onAnalyticsTapped(object sender, System.EventArgs e)
 		{
@@ -101,7 +101,7 @@ namespace SmartTask.View
 				// directly.
 				RefreshFoldersAndTasks();
 			};
-			MessagingCenter.Send(ApplicationBase.Current, "AddTaskClickedAction", page);
+			MessagingCenter.Send(ApplicationBase.Current, Messages.AddTaskClickedAction, page);
 		}
 
 		void onPersonsTapped(object sender, System.EventArgs e)
@@ -130,7 +130,7 @@ namespace SmartTask.View
 
 		void RefreshFoldersAndTasks()
 		{
-			MessagingCenter.Send(ApplicationBase.Current, "ReloadFoldersAction");
+			MessagingCenter.Send(ApplicationBase.Current, Messages.ReloadFoldersAction);
 		}
 
 		public async Task RefreshTasks(bool doAsync = false)
@@ -158,7 +158,7 @@ namespace SmartTask.View
 			// 0. Any non-empty first load then sends an update, for example 7 tasks against 0.
 			if (ViewModel.Tasks.Count != _activeFolderCount)
 			{
-				MessagingCenter.Send(ApplicationBase.Current, "UpdateActiveFolderCountAction", ViewModel.Tasks.Count);
+				MessagingCenter.Send(ApplicationBase.Current, Messages.UpdateActiveFolderCountAction, ViewModel.Tasks.Count);
 			}
 		}
 
@@ -181,7 +181,7 @@ namespace SmartTask.View
 				{ "LIST", ViewModel.TasksList }
 			};
 
-			MessagingCenter.Send(ApplicationBase.Current, "TaskClickedAction", param);
+			MessagingCenter.Send(ApplicationBase.Current, Messages.TaskClickedAction, param);
 		}
 
 		async void OnDeleteTask(object sender, EventArgs e)

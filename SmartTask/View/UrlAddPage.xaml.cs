@@ -1,6 +1,7 @@
 using Acr.UserDialogs;
 using Common.Core.Controls;
 using Common.Core.Helpers;
+using Common.Core.Tools;
 using Common.Core.ViewModel;
 using Common.Core.ViewModel.UrlSettingsViewModel;
 using SmartTask.Properties;
@@ -89,7 +90,7 @@ namespace SmartTask.View
 
 			// Subscribed here and removed in OnDisappearing, so pushing the scanner page drops the
 			// handler and returning re-adds it once; no duplicate handlers build up.
-			MessagingCenter.Subscribe<WebServiceURLViewModel>(this, "ScanBarcode", async (model) =>
+			MessagingCenter.Subscribe<WebServiceURLViewModel>(this, Messages.ScanBarcode, async (model) =>
 			 {
 				 var scanPage = new ZXingScannerPage
 				 {
@@ -123,7 +124,7 @@ namespace SmartTask.View
 		{
 			base.OnDisappearing();
 
-			MessagingCenter.Unsubscribe<WebServiceURLViewModel>(this, "ScanBarcode");
+			MessagingCenter.Unsubscribe<WebServiceURLViewModel>(this, Messages.ScanBarcode);
 		}
 
 		async void onBackTapped(object sender, EventArgs e)

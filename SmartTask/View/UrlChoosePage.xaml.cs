@@ -71,7 +71,7 @@ namespace SmartTask.View
 				if (isUnique)
 				{
 					ViewModel.WebServiceURLs.Add(evArgs.UrlViewModel);
-					MessagingCenter.Send(ApplicationBase.Current, "ServicesChangedAction");
+					MessagingCenter.Send(ApplicationBase.Current, Messages.ServicesChangedAction);
 				}
 			};
 
@@ -153,7 +153,7 @@ namespace SmartTask.View
 				{
 					await Navigation.PopModalAsync();
 					// Sent after the modal closes and carries the address of the matching account.
-					MessagingCenter.Send(ApplicationBase.Current, "AccountChangedAction", fullUrl);
+					MessagingCenter.Send(ApplicationBase.Current, Messages.AccountChangedAction, fullUrl);
 				}
 			}
 		}
@@ -171,7 +171,7 @@ namespace SmartTask.View
 			}
 
 			ViewModel.WebServiceURLs.Remove(url);
-			MessagingCenter.Send(ApplicationBase.Current, "ServicesChangedAction");
+			MessagingCenter.Send(ApplicationBase.Current, Messages.ServicesChangedAction);
 		}
 
 		private void OnEditClicked(object sender, EventArgs e)
@@ -192,7 +192,7 @@ namespace SmartTask.View
 				// The event arguments are unused, and the whole current list is written to
 				// settings.
 				Settings.Urls = ViewModel.WebServiceURLs;
-				MessagingCenter.Send(ApplicationBase.Current, "ServicesChangedAction");
+				MessagingCenter.Send(ApplicationBase.Current, Messages.ServicesChangedAction);
 			};
 
 			Navigation.PushAsync(urlEditingPage);
