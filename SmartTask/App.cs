@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Acr.UserDialogs;
-using Plugin.FilePicker;
 using System.Resources;
 using Acr.UserDialogs;
 using Common.Core;

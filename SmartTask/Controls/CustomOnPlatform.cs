@@ -11,7 +11,7 @@ namespace SmartTask.Controls
 		/// value.
 		/// </summary>
 		public static implicit operator T(CustomOnPlatform<T> onPlatform) {
-			if (Device.RuntimePlatform == "UWP") {
+			if (Device.RuntimePlatform == Device.UWP) {
 				return onPlatform.Windows;
 			}
 

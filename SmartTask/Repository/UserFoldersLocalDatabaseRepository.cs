@@ -27,16 +27,16 @@ namespace SmartTask.Repository
 			// If folders exist in the database then deserialize and return them; Otherwise return null.
 			if (data != null)
 			{
-				foreach (UserFolders userTask in data)
+				foreach (UserFolders userFolders in data)
 				{
 					// userId must be non-null, or Equals throws. The user id is matched ignoring
 					// case and the filter by plain equality; rows with null SerializedFolders are
 					// skipped.
-					if (userId.Equals(userTask.UserId, StringComparison.OrdinalIgnoreCase) && filter == userTask.Filter && userTask.SerializedFolders != null)
+					if (userId.Equals(userFolders.UserId, StringComparison.OrdinalIgnoreCase) && filter == userFolders.Filter && userFolders.SerializedFolders != null)
 					{
 						// A matching row holding a JSON array of three folders gives a list of
 						// three.
-						folders = JsonConvert.DeserializeObject<List<Folder>>(userTask.SerializedFolders);
+						folders = JsonConvert.DeserializeObject<List<Folder>>(userFolders.SerializedFolders);
 						break;
 					}
 				}

@@ -119,8 +119,7 @@ namespace SmartTask.View
         public void SetMasterPage()
         {
             // Only iOS gets the menu icon; other platforms get an empty icon name.
-            var page = new SideMenuPage() { Title = "Меню", Icon = Device.RuntimePlatform == "iOS" ? "humburger.png" : "", Padding = DefaultValues.DefaultThickness};
-            Master = page;
+            Master = new SideMenuPage() { Title = "Меню", Icon = Device.RuntimePlatform == Device.iOS ? "humburger.png" : "", Padding = DefaultValues.DefaultThickness};
         }
         
         public void SetDetailPage()
@@ -139,8 +138,7 @@ namespace SmartTask.View
                 page.Padding = DefaultValues.DefaultThickness;
             }
 
-            var nav = new NavigationPage(page);
-            Detail = nav;
+            Detail = new NavigationPage(page);
         }
 
         /// <summary>

@@ -227,17 +227,11 @@ namespace SmartTask.View
 			var item = e.SelectedItem as ViewModel.PersonViewModel;
 			if (item == null) return;
 
-			var param = new Dictionary<string, object>
-			{
-				{ "USERID", item.UserId },
-				{ "FOLDER", ViewModel.Folder }
-			};
-
 			// Unsubscribe both messages by hand before pushing the person page, so folder clicks
 			// and refresh requests stop reaching this page while it is covered. OnAppearing
 			// subscribes again on return.
 			OnDisappearing();
-			var content = new PersonTasksPage((string)param["USERID"], (ViewModel.FolderViewModel)param["FOLDER"])
+			var content = new PersonTasksPage(item.UserId, ViewModel.Folder)
 			{
 				Padding = DefaultValues.DefaultThickness
 			};

@@ -176,13 +176,13 @@ namespace SmartTask.View
 
 		private void OnEditClicked(object sender, EventArgs e)
 		{
-			var group = (WebServiceURLViewModel)((MenuItem)sender).CommandParameter;
+			var urlViewModel = (WebServiceURLViewModel)((MenuItem)sender).CommandParameter;
 			UrlsListView.SelectedItem = null;
 
-			if (group == null)
+			if (urlViewModel == null)
 				return;
 
-			var urlEditingPage = new UrlAddPage(group)
+			var urlEditingPage = new UrlAddPage(urlViewModel)
 			{
 				Padding = DefaultValues.DefaultThickness
 			};

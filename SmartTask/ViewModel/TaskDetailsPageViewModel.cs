@@ -159,14 +159,14 @@ namespace SmartTask.ViewModel
                     contIds.Add(id);
             }
 
-            var contactIds = new List<Contact>();
+            var contacts = new List<Contact>();
             foreach (var id in contIds)
-                contactIds.Add(await LocalDatabase.Instance.GetContactAsync(id) ?? new Contact(id));
+                contacts.Add(await LocalDatabase.Instance.GetContactAsync(id) ?? new Contact(id));
 
-            if (contactIds.Count == 0)
+            if (contacts.Count == 0)
                 return;
 
-            var downloadedMembers = await ContactsRepository.UpdateContacts(contactIds, false, true);
+            var downloadedMembers = await ContactsRepository.UpdateContacts(contacts, false, true);
             if (downloadedMembers == null || downloadedMembers.Count == 0)
                 return;
 
@@ -306,10 +306,10 @@ namespace SmartTask.ViewModel
 
         public async void AddAttachment(FileData fileData)
         {
-            var ndor = await FileUploaderPCL.UploadFile(fileData.FileName, fileData.DataArray);
+            var tempName = await FileUploaderPCL.UploadFile(fileData.FileName, fileData.DataArray);
             // The upload result is converted to a bool, so only a truthy server reply counts as
             // success.
-            var success = Convert.ToBoolean(await AttachmentRepository.AddAttachment(Id, fileData.FileName, ndor));
+            var success = Convert.ToBoolean(await AttachmentRepository.AddAttachment(Id, fileData.FileName, tempName));
             if (success)
                 await Extensions.ExecuteWithLoading(LoadTaskDetails(), Resources.Loading);
             else

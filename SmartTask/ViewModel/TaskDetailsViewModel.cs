@@ -280,8 +280,8 @@ namespace SmartTask.ViewModel
             HasSecondParticipant = false;
             // Counts how many participants remain from the current index onward. 1 fills only the
             // first slot, 2 or more fills both, and more than 2 means another page exists.
-            int aidx = Participants.Count - _currentParticipantIndex;
-            if (aidx > 0)
+            int remainingCount = Participants.Count - _currentParticipantIndex;
+            if (remainingCount > 0)
             {
                 // On phones, names over 7 characters are cut to their first 8 followed by "...".
                 // An 8-character name therefore shows in full plus the dots. A null Name throws
@@ -290,7 +290,7 @@ namespace SmartTask.ViewModel
                         ? Participants[_currentParticipantIndex].Name.Substring(0, 8) + "..."
                         : Participants[_currentParticipantIndex].Name;
                 FirstParticipantPhoto = Participants[_currentParticipantIndex].IconUrl ?? "siluet.png";
-                if (aidx > 1)
+                if (remainingCount > 1)
                 {
                     // Moves the index onto the second participant so that ShowNextParticipants'
                     // increment lands just past this pair.
@@ -303,7 +303,7 @@ namespace SmartTask.ViewModel
                 }
                 // Only updated when at least one participant was shown, so an empty list leaves
                 // the earlier value in place.
-                HasMoreParticipants = aidx > 2;
+                HasMoreParticipants = remainingCount > 2;
             }
         }
 
