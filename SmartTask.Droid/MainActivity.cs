@@ -44,7 +44,7 @@ namespace SmartTask.Droid
 
             // SetStatusBarColor exists only from API level 21, so older devices keep the theme's
             // status bar colour.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 Window.SetStatusBarColor(Android.Graphics.Color.ParseColor("#848484"));
             }
@@ -61,8 +61,8 @@ namespace SmartTask.Droid
     [Application]
     public class MainApplication : MainApplicationBase
     {
-        public MainApplication(IntPtr handle, JniHandleOwnership transer)
-          : base(handle, transer)
+        public MainApplication(IntPtr handle, JniHandleOwnership transfer)
+          : base(handle, transfer)
         {
             NotificationSenderId = "YOUR_NOTIFICATION_SENDER_ID";
         }
